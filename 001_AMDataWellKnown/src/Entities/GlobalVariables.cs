@@ -1,0 +1,11 @@
+using AM.Data.WellKnown.Interfaces;
+
+namespace AM.Data.WellKnown.Entities
+{
+    public class GlobalVariables
+    {
+        public GlobalVariables()
+        {
+        }
+    }
+}

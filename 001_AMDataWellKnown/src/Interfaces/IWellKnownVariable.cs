@@ -1,0 +1,7 @@
+namespace AM.Data.WellKnown.Interfaces
+{
+    public interface IWellKnownVariable : IWellKnownEntity
+    {
+        string FriendlyName { get; }
+    }
+}

@@ -1,0 +1,9 @@
+namespace BraviDor.PowerShellHost
+{
+    public enum MessageType
+    {
+        Info,
+        Warning,
+        Error
+    }
+}
