@@ -89,7 +89,11 @@ namespace AM.Utilities
                         // " 15 " gives 15 and "-5" gives -5. No range check is applied, and
                         // nothing here keeps ExpireInMin at or below ExpireInDefault or
                         // ExpireInMax.
-                        bool success = Int32.TryParse(expireInMin, out retVal);
+                        bool success = Int32.TryParse(expireInMin, out int parsed);
+                        if (success)
+                        {
+                            retVal = parsed;
+                        }
                         if (success)
                         {
                             // Each successful read logs the parsed number, so the log shows the
@@ -116,7 +120,11 @@ namespace AM.Utilities
                         // Parsing works as for ExpireInMin but with its own key. A value such as
                         // "50.0" or "1e2" is not an integer under this parse and takes the failure
                         // branch.
-                        bool success = Int32.TryParse(expireInMax, out retVal);
+                        bool success = Int32.TryParse(expireInMax, out int parsed);
+                        if (success)
+                        {
+                            retVal = parsed;
+                        }
                         if (success)
                         {
                             Log.Verbose("CertificateInfo.ExpireInMax: {0}", retVal);
@@ -140,7 +148,11 @@ namespace AM.Utilities
                         string expireInDefault = PropertyBag.Instance.Properties["CSI.CertificateInfo.ExpireInDefault"];
                         // Same pattern again: a manifest value of "25" returns 25 and logs
                         // "CertificateInfo.ExpireInDefault: 25".
-                        bool success = Int32.TryParse(expireInDefault, out retVal);
+                        bool success = Int32.TryParse(expireInDefault, out int parsed);
+                        if (success)
+                        {
+                            retVal = parsed;
+                        }
                         if (success)
                         {
                             Log.Verbose("CertificateInfo.ExpireInDefault: {0}", retVal);

@@ -5,6 +5,8 @@ namespace AM.Utilities
         public const string CSIMediaPath = "CSI.MediaPath";
         public const string AssessmentManagerCAs = "AssessmentManagerCAs.cab.expanded";
         public const string XmlSerializers = ".XmlSerializers";
+        public const string PROPERTY_REQUIRED = "Required";
+        public const string ASSESSMENT_MANAGER_CA_CAB = "AssessmentManagerCAs.cab";
 
         public class ADSIProviders
         {

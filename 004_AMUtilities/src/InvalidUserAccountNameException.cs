@@ -35,8 +35,8 @@ namespace AM.Utilities
         /// <summary>
         /// constructor
         /// </summary>
-        public ComputerOrDomainNameLengthException()
-            : base(String.Format("Please enter valid domain or computer name.\nComputer or domain name length should be between {0} and {1}.",DllConfigurationSettings.AppSettings[CSMConfig.Constants.UserAccount.MinComputerNameLength],DllConfigurationSettings.AppSettings[CSMConfig.Constants.UserAccount.MaxComputerNameLength]))
+        public ComputerOrDomainNameLengthException(string minLengthKey = CSMConfig.Constants.UserAccount.MinComputerNameLength, string maxLengthKey = CSMConfig.Constants.UserAccount.MaxComputerNameLength)
+            : base(String.Format("Please enter valid domain or computer name.\nComputer or domain name length should be between {0} and {1}.",DllConfigurationSettings.AppSettings[minLengthKey],DllConfigurationSettings.AppSettings[maxLengthKey]))
         {
 
         }

@@ -10,6 +10,7 @@ namespace AM.Utilities
     using System;
     using System.Collections.Generic;
     using System.Globalization;
+    using System.Linq;
     using Microsoft.Win32;
     using CSI.Core;
 
@@ -101,6 +102,7 @@ namespace AM.Utilities
 
 				// get the list of all countries
 				countryListKey = rootKey.OpenSubKey(Constants.CountryListSubKey);
+				_countryList = countryListKey?.GetSubKeyNames().Select(code => countryListKey.OpenSubKey(code)?.GetValue("Name") as string).Where(name => name != null).ToList();
 
                 // The country is the English name of the current culture's region.
                 RegionInfo regionInfo = new RegionInfo(CultureInfo.CurrentCulture.LCID);

@@ -7,7 +7,6 @@ using System.Globalization;
 using System.IO;
 using CSI.Core;
 using CSI.Core.Interface;
-using Symantec;
 using System.Threading;
 using System.Windows.Forms;
 using System.Net;
@@ -785,8 +784,8 @@ namespace AM.Utilities
                     //may not be an issue as we do referals only to child doamins
                     UserName = UserPart;
 
-                    //Once we validate the domain path, the flow should execute successfully
-                    Result = true;
+                    //Once the domain path resolves to a NetBIOS name, the flow should execute successfully
+                    Result = DomainName != null;
 
                 }
             }
@@ -993,6 +992,7 @@ namespace AM.Utilities
             string MachineName = string.Empty;
             string UserName = string.Empty;
 
+            ComputerUserName = ComputerUserName.Trim();
             int BackSlashIndex = ComputerUserName.Trim().IndexOf(@"\");
 
             if (ComputerUserName.Trim() == string.Empty)
@@ -1049,6 +1049,7 @@ namespace AM.Utilities
         {
             string DomainName = string.Empty;
             string UserName = string.Empty;
+            DomainUserName = DomainUserName.Trim();
             int BackSlashIndex = DomainUserName.Trim().IndexOf(@"\");
 
             if (DomainUserName.Trim() == string.Empty)
@@ -1102,8 +1103,8 @@ namespace AM.Utilities
             int minLength = 2;
             int maxLength = 15;
 
-            int.TryParse(DllConfigurationSettings.AppSettings["CSM.UserAccount.UserName.Length.Min"], out minLength);
-            int.TryParse(DllConfigurationSettings.AppSettings["CSM.UserAccount.UserName.Length.Max"], out maxLength);
+            minLength = int.TryParse(DllConfigurationSettings.AppSettings["CSM.UserAccount.UserName.Length.Min"], out int configuredMin) ? configuredMin : minLength;
+            maxLength = int.TryParse(DllConfigurationSettings.AppSettings["CSM.UserAccount.UserName.Length.Max"], out int configuredMax) ? configuredMax : maxLength;
 
             //Check user defined
             if ((UserName.Length < minLength) || (UserName.Length > maxLength))
@@ -1112,7 +1113,7 @@ namespace AM.Utilities
             }
 
             string SearchString;
-            SearchString = @"^[\w-'\.]{" + DllConfigurationSettings.AppSettings["CSM.UserAccount.UserName.Length.Min"] + "," + DllConfigurationSettings.AppSettings["CSM.UserAccount.UserName.Length.Max"] + "}$";
+            SearchString = @"^[\w-'\.]{" + minLength + "," + maxLength + "}$";
             return MatchString(UserName, SearchString);
         }
 
@@ -1126,17 +1127,17 @@ namespace AM.Utilities
             int minLength = 2;
             int maxLength = 15;
 
-            int.TryParse(DllConfigurationSettings.AppSettings["CSM.UserAccount.DomainName.Length.Min"], out minLength);
-            int.TryParse(DllConfigurationSettings.AppSettings["CSM.UserAccount.DomainName.Length.Max"], out maxLength);
+            minLength = int.TryParse(DllConfigurationSettings.AppSettings["CSM.UserAccount.DomainName.Length.Min"], out int configuredMin) ? configuredMin : minLength;
+            maxLength = int.TryParse(DllConfigurationSettings.AppSettings["CSM.UserAccount.DomainName.Length.Max"], out int configuredMax) ? configuredMax : maxLength;
 
             //Check user defined
             if ((DomainName.Length < minLength) || (DomainName.Length > maxLength))
             {
-                throw new ComputerOrDomainNameLengthException();
+                throw new ComputerOrDomainNameLengthException(CSMConfig.Constants.UserAccount.MinDomainNameLength, CSMConfig.Constants.UserAccount.MaxDomainNameLength);
             }
 
             string SearchString;
-            SearchString = @"^[\w-'\.]{" + DllConfigurationSettings.AppSettings["CSM.UserAccount.DomainName.Length.Min"] + "," + DllConfigurationSettings.AppSettings["CSM.UserAccount.DomainName.Length.Max"] + "}$";
+            SearchString = @"^[\w-'\.]{" + minLength + "," + maxLength + "}$";
             return MatchString(DomainName, SearchString);
         }
 
@@ -1150,8 +1151,8 @@ namespace AM.Utilities
             int minLength = 2;
             int maxLength = 15;
 
-            int.TryParse(DllConfigurationSettings.AppSettings["CSM.UserAccount.ComputerName.Length.Min"], out minLength);
-            int.TryParse(DllConfigurationSettings.AppSettings["CSM.UserAccount.ComputerName.Length.Max"], out maxLength);
+            minLength = int.TryParse(DllConfigurationSettings.AppSettings["CSM.UserAccount.ComputerName.Length.Min"], out int configuredMin) ? configuredMin : minLength;
+            maxLength = int.TryParse(DllConfigurationSettings.AppSettings["CSM.UserAccount.ComputerName.Length.Max"], out int configuredMax) ? configuredMax : maxLength;
 
             //Check user defined
             if ((ComputerName.Length < minLength) || (ComputerName.Length > maxLength))
@@ -1160,7 +1161,7 @@ namespace AM.Utilities
             }
 
             string SearchString;
-            SearchString = @"^[\w-'\.]{" + DllConfigurationSettings.AppSettings["CSM.UserAccount.ComputerName.Length.Min"] + "," + DllConfigurationSettings.AppSettings["CSM.UserAccount.ComputerName.Length.Max"] + "}$";
+            SearchString = @"^[\w-'\.]{" + minLength + "," + maxLength + "}$";
             return MatchString(ComputerName, SearchString);
         }
 
