@@ -20,6 +20,8 @@ using System.Security.Claims;
 using System.Security.Principal;
 using BraviDor.Data.Maintenance;
 using System.Diagnostics;
+using Environment = BraviDor.Data.Types.Environment;
+using File = System.IO.File;
 using System.Globalization;
 
 namespace BraviDor.Data
@@ -82,6 +84,7 @@ namespace BraviDor.Data
                         ac.OrderNumber = ai.Element("OrderNumber") == null ? 0 : int.Parse(ai.Element("OrderNumber").Value);
                         ac.Enabled = ai.Element("Enabled") == null || bool.Parse(ai.Element("Enabled").Value);
                         ac.Variables = ReadActionItemVariables(component, ac.ActionItemTemplate, ac, ai.Element("ActionItemVariables"));
+                        ResolveFileFolderVariablePaths(ac.Variables.Cast<IVariable>().ToList(), replaceRelativePaths, component as Package);
 
                         var actionSet = component.ActionSets.FirstOrDefault(a => a.Id == ac.ActionSetId);
                         actionSet?.ActionItems.Add(ac);
@@ -137,7 +140,7 @@ namespace BraviDor.Data
             }
 
             var variable = new ActionItemVariable();
-            var variableId = new Guid(variableElement.Element("Id").Value);
+            var variableId = variableElement.Element("Id") == null ? Guid.Empty : new Guid(variableElement.Element("Id").Value);
 
             ActionItemVariable tempItem;
             if (variableId != Guid.Empty && template.Fields.Any(f => f.Id == variableId))
@@ -826,7 +829,7 @@ namespace BraviDor.Data
         {
             object finalValue;
 
-            if (type == typeof(List))
+            if (type == typeof(List) && element != null)
             {
                 return ListDeserializer.Deserialize(element);
             }
@@ -1203,9 +1206,9 @@ namespace BraviDor.Data
                         CorruptedXmlFiles.Add(corruptedFile);
                     }
                 }
-
-                Environment.EventMap = eventMaps;
             }
+
+            Environment.EventMap = eventMaps;
         }
 
         private Dictionary<Guid, EventMapEvent> ReadEventTable(XElement eventsElement)
@@ -1596,7 +1599,7 @@ namespace BraviDor.Data
                     var outputElement = item.Element("Output");
                     if (outputElement == null)
                     {
-                        return null;
+                        continue;
                     }
 
                     result.OutputLines = new List<OutputLineItem>(outputElement.Elements("Line").Select(elm => new OutputLineItem(elm.Element("Message").Value)
@@ -1764,7 +1767,7 @@ namespace BraviDor.Data
                                             ParentId = s.p.m.Element("ParentId") == null ? Guid.Empty : (string.IsNullOrEmpty(s.p.m.Element("ParentId").Value) ? Guid.Empty : new Guid(s.p.m.Element("ParentId").Value)),
                                             Enabled = s.p.m.Element("Enabled") == null || bool.Parse(s.p.m.Element("Enabled").Value),
                                             OrderNumber = s.p.m.Element("OrderNumber") == null ? 0 : int.Parse(s.p.m.Element("OrderNumber").Value),
-                                            FilterExpression = s.p.filterExpressionElement != null ? s.p.filterExpressionElement.Value : string.Empty
+                                            FilterExpression = s.filterExpressionElement != null ? s.filterExpressionElement.Value : string.Empty
                                         })
                                     .ToList() : new List<ActionSet>(),
                                 Groups = ReadEditableListFromXml(a.a.a.a.a.a.p.Element("Groups")),
@@ -1969,11 +1972,11 @@ namespace BraviDor.Data
                                             Id = new Guid(s.p.f.Element("Id").Value),
                                             Name = s.p.f.Element("Name").Value,
                                             ConfigurationCategory =
-                                                s.p.f.Element("CategoryId") == null ? null : (string.IsNullOrEmpty(s.p.f.Element("CategoryId").Value) ? null :
+                                                s.p.f.Element("ConfigurationCategoryId") == null ? null : (string.IsNullOrEmpty(s.p.f.Element("ConfigurationCategoryId").Value) ? null :
                                                     Environment.ConfigurationCategories.FirstOrDefault(
                                                         c =>
                                                             c.Id ==
-                                                            new Guid(s.p.f.Element("CategoryId").Value))),
+                                                            new Guid(s.p.f.Element("ConfigurationCategoryId").Value))),
                                             PluginId =
                                                 s.p.pluginIdElement != null
                                                     ? new Guid(s.p.pluginIdElement.Value)
@@ -1981,7 +1984,7 @@ namespace BraviDor.Data
                                             ParentId = s.p.f.Element("ParentId") == null ? Guid.Empty : (string.IsNullOrEmpty(s.p.f.Element("ParentId").Value) ? Guid.Empty : new Guid(s.p.f.Element("ParentId").Value)),
                                             Enabled = s.p.f.Element("Enabled") == null || bool.Parse(s.p.f.Element("Enabled").Value),
                                             OrderNumber = s.p.f.Element("OrderNumber") == null ? 0 : int.Parse(s.p.f.Element("OrderNumber").Value),
-                                            FilterExpression = s.p.filterExpressionElement != null ? s.p.filterExpressionElement.Value : string.Empty
+                                            FilterExpression = s.filterExpressionElement != null ? s.filterExpressionElement.Value : string.Empty
                                         })
                                 .ToList() : new List<ActionSet>()
                         }).FirstOrDefault();
@@ -2261,6 +2264,7 @@ namespace BraviDor.Data
             if (valElement == null)
             {
                 variableValue.Value = null;
+                return variableValue;
             }
 
             if (valElement != null && (valElement.Element("LinkedVariable") != null || valElement.Element("ComplexLinkedVariable") != null))
@@ -2311,7 +2315,7 @@ namespace BraviDor.Data
                                                    FilterExpression = vf.Element("FilterExpression").Value,
                                                    VariableValue =
                                                        GetVariableValue(vf.Element("Value"),
-                                                           Environment.Variables.FirstOrDefault(v => new Guid(vf.Element("VariableId").Value) == v.Id && new Guid(vf.Element("ParentId").Value) == v.ParentId).Type),
+                                                           Environment.Variables.FirstOrDefault(v => new Guid(vf.Element("VariableId").Value) == v.Id && new Guid(vf.Element("ParentId").Value) == v.ParentId)?.Type ?? typeof(string)),
                                                    Priority =
                                                        int.Parse(vf.Element("Priority").Value)
                                                }).ToList()
@@ -2357,7 +2361,7 @@ namespace BraviDor.Data
                                                    FilterExpression = vf.Element("FilterExpression").Value,
                                                    VariableValue =
                                                        GetVariableValue(vf.Element("Value"),
-                                                           Environment.Variables.FirstOrDefault(v => new Guid(vf.Element("VariableId").Value) == v.Id && new Guid(vf.Element("ParentId").Value) == v.ParentId).Type),
+                                                           Environment.Variables.FirstOrDefault(v => new Guid(vf.Element("VariableId").Value) == v.Id && new Guid(vf.Element("ParentId").Value) == v.ParentId)?.Type ?? typeof(string)),
                                                    Priority =
                                                        int.Parse(vf.Element("Priority").Value)
                                                }).ToList()

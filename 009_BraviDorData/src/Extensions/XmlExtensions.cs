@@ -1,0 +1,38 @@
+using System;
+using System.Collections.Generic;
+using System.Linq;
+using System.Xml.Linq;
+
+namespace BraviDor.Data.Extensions
+{
+    public static class XmlExtensions
+    {
+        /// <summary>
+        /// A copy of the document with every element and attribute name stripped of its namespace,
+        /// and namespace declarations dropped.
+        /// </summary>
+        public static XDocument RemoveAllNamespaces(this XDocument document)
+        {
+            return new XDocument(document.Declaration, RemoveAllNamespaces(document.Root));
+        }
+
+        private static XElement RemoveAllNamespaces(XElement element)
+        {
+            return new XElement(element.Name.LocalName,
+                element.Attributes().Where(a => !a.IsNamespaceDeclaration).Select(a => new XAttribute(a.Name.LocalName, a.Value)),
+                element.Nodes().Select(n => n is XElement child ? RemoveAllNamespaces(child) : n));
+        }
+    }
+
+    public static class DistinctExtensions
+    {
+        /// <summary>
+        /// The first element of each key, in order.
+        /// </summary>
+        public static IEnumerable<T> DistinctBy<T, TKey>(this IEnumerable<T> source, Func<T, TKey> keySelector)
+        {
+            var seen = new HashSet<TKey>();
+            return source.Where(item => seen.Add(keySelector(item)));
+        }
+    }
+}
