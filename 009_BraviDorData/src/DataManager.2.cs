@@ -5,8 +5,9 @@ using BraviDor.Data.FileLocking;
 using BraviDor.Data.Licensing;
 using BraviDor.Data.Threading;
 using BraviDor.Data.Types;
+using Environment = BraviDor.Data.Types.Environment;
+using File = System.IO.File;
 using BraviDor.Data.Utilities;
-using BraviDor.Licensing.AMLicenseReader;
 using System;
 using System.Collections.Generic;
 using System.Data;
@@ -54,13 +55,13 @@ namespace BraviDor.Data
         private void DeleteCollectionRecursively(Collection collection, List<Collection> collectionsToRemove)
         {
             var collectionCopyPass = collection;
-            foreach (var childCollection in base.Environment.Collections.Where(c => c.Parent.Id == collectionCopyPass.Id))
+            foreach (var childCollection in base.Environment.Collections.Where(c => c.ParentId == collectionCopyPass.Id))
             {
                 AMFileLocker.TryLockConditions(childCollection);
                 DeleteCollectionRecursively(childCollection, collectionsToRemove);
             }
             DeleteCollection(collectionCopyPass, collectionsToRemove);
-            AddAuditingRecord(collectionCopyPass.Id, collectionCopyPass.Name, "Collection", ChangeType.Deleted, "");
+            AddAuditingRecord(collectionCopyPass.Id, collectionCopyPass.Name, "Collection", ChangeType.Delete, "");
         }
 
         public void DeleteCollection(Guid collectionId)

@@ -1,7 +1,6 @@
 using System;
 using System.Collections.Generic;
 using System.Collections.ObjectModel;
-using System.Data.SqlClient;
 using System.IO;
 using System.Linq;
 using System.Xml.Linq;
@@ -10,13 +9,10 @@ using BraviDor.Data.Exceptions;
 using BraviDor.Data.Extensions;
 using BraviDor.Data.Threading;
 using BraviDor.Data.Types;
+using Environment = BraviDor.Data.Types.Environment;
+using File = System.IO.File;
 using Ionic.Zip;
 using BraviDor.Data.Import;
-using BraviDor.Data.Export;
-using BraviDor.Data.Variables;
-using BraviDor.Data.Base.EncryptionAM;
-using BraviDor.Data.Threads;
-using BraviDor.Data.Interfaces;
 using System.Threading;
 using System.Xml.XPath;
 

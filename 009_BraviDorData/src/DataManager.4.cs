@@ -1,6 +1,8 @@
 using BraviDor.Data.Auditing;
 using BraviDor.Data.Threading;
 using BraviDor.Data.Types;
+using Environment = BraviDor.Data.Types.Environment;
+using File = System.IO.File;
 using BraviDor.Data.Types.Import;
 using System;
 using System.Collections.Generic;
@@ -128,7 +130,7 @@ namespace BraviDor.Data
                     string newCollectionFile = entry.FileName.Remove(0, 12);
                     ExtractEntryWithinFolder(entry, configLocation);
 
-                    AddAuditingRecord(Guid.Parse(Path.GetFileNameWithoutExtension(newCollectionFile)), "Collection", "Collection", ChangeType.Created, "");
+                    AddAuditingRecord(Guid.Parse(Path.GetFileNameWithoutExtension(newCollectionFile)), "Collection", "Collection", ChangeType.Create, "");
                 }
 
                 //Set the file path for the collection,xml file to edit
@@ -277,7 +279,7 @@ namespace BraviDor.Data
                     string newLayerFileName = entry.FileName.Remove(0, 7);
                     progress.Report("Extracting Layer " + Path.GetFileNameWithoutExtension(newLayerFileName), false);
 
-                    AddAuditingRecord(Guid.Parse(Path.GetFileNameWithoutExtension(newLayerFileName)), "Layer", "Layer", ChangeType.Created, "");
+                    AddAuditingRecord(Guid.Parse(Path.GetFileNameWithoutExtension(newLayerFileName)), "Layer", "Layer", ChangeType.Create, "");
                 }
 
                 //Import packages in layers
@@ -439,7 +441,7 @@ namespace BraviDor.Data
             {
                 cancellationToken.ThrowIfCancellationRequested();
 
-                AddAuditingRecord(id, "Package", "Package", ChangeType.Created, "");
+                AddAuditingRecord(id, "Package", "Package", ChangeType.Create, "");
 
                 progress.Report(false);
             }
@@ -631,7 +633,7 @@ namespace BraviDor.Data
             _doNotCreatePackageCategory = false;
 
             if (!newPackageImport)
-                AddAuditingRecord(new Guid(packageIdString), nameElement != null ? nameElement.Value : "", "Package", ChangeType.Created, "");
+                AddAuditingRecord(new Guid(packageIdString), nameElement != null ? nameElement.Value : "", "Package", ChangeType.Create, "");
 
             ReadGlobalVariables();
 

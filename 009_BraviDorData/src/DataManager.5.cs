@@ -7,20 +7,13 @@ using System.Linq;
 using System.Threading;
 using System.Threading.Tasks;
 using System.Xml.Linq;
-using AM.Data.Types.AMLicense;
-using AM.Data.Utilities.MediaConfig;
-using AM.Logging;
 using BraviDor.Data.Auditing;
-using BraviDor.Data.Functional.Extensions;
-using BraviDor.Data.Functional.Extensions.MonitoringAgent;
 using BraviDor.Data.FileLocking;
 using BraviDor.Data.MediaConfig;
-using BraviDor.Data.Models.Layers;
-using BraviDor.Data.Models.Metadata;
-using BraviDor.Data.Models.Packages;
 using BraviDor.Data.Threading;
 using BraviDor.Data.Types;
-using BraviDor.Data.Types.ExecutionQueue;
+using Environment = BraviDor.Data.Types.Environment;
+using File = System.IO.File;
 using BraviDor.Data.Types.Import;
 using Ionic.Zip;
 
@@ -254,7 +247,7 @@ namespace BraviDor.Data
 
             SaveLayerToEnvironment(layer, false);
 
-            AddAuditingRecord(layer.Id, layer.Name, "Layer", ChangeType.Add, "");
+            AddAuditingRecord(layer.Id, layer.Name, "Layer", ChangeType.Create, "");
         }
 
         private void SaveLayerToEnvironment(Layer layer, bool retainVersion)
@@ -336,7 +329,7 @@ namespace BraviDor.Data
             xmlLayer.Save(layerPath);
 
 
-            AddAuditingRecord(layer.Id, layer.Name, "Layer", ChangeType.Edit, "");
+            AddAuditingRecord(layer.Id, layer.Name, "Layer", ChangeType.Update, "");
         }
 
         private void DeleteLayer(Layer layer, ICollection<Layer> suitesToRemove)
@@ -512,7 +505,7 @@ namespace BraviDor.Data
 
                 mediaXml.Save(mediaXmlLocation);
 
-                AddAuditingRecord(mediaInfo.Id, mediaInfo.SoftwareName, "Media", ChangeType.Add, "");
+                AddAuditingRecord(mediaInfo.Id, mediaInfo.SoftwareName, "Media", ChangeType.Create, "");
             }
             else
                 mediaInfo.Id = locationMediaId;

@@ -2,20 +2,11 @@ using System;
 using System.Collections.Generic;
 using System.Data;
 using System.Linq;
-using AM.Data.Entities.Extensions;
-using AM.Data.Entities.MetaData;
-using AM.Data.Entities.Plugins;
-using AM.Data.Entities.PackageCategory;
-using AM.Data.Entities.Packages;
-using AM.Data.Entities.Side;
-using AM.Data.Entities.UserTargetedLayer;
-using AM.Licensing;
 using BraviDor.Data.Auditing;
-using BraviDor.Data.Comparers;
-using BraviDor.Data.CustomDataTypes;
 using BraviDor.Data.Extensions;
 using BraviDor.Data.Types;
-using BraviDor.Data.Types.ActionsAndConditions;
+using Environment = BraviDor.Data.Types.Environment;
+using File = System.IO.File;
 using System.IO;
 using System.Xml.Linq;
 
@@ -37,7 +28,7 @@ namespace BraviDor.Data
             // The string form of the Id is reused as the ParentId and PackageGuid written into the
             // copied XML.
             var targetPackageGuid = package.Id.ToString();
-            package.Metadata.UpdateMetadata();
+            Metadata.UpdateMetadata(package.Metadata);
             // This path is built from package.Id, the new target Id, even though the variable is
             // called sourcePackageDirectory. It is passed as the destination of the copy.
             var sourcePackageDirectory =
@@ -50,7 +41,7 @@ namespace BraviDor.Data
             CopyPackageDirectoryDeep(targetPackageDirectory, sourcePackageDirectory, package.Metadata,
                 new Tuple<string, string, PackageCategory>(targetPackageGuid, targetPackageName,
                     targetPackageCategory), sourcePackage.Id.ToString());
-            AddAuditingRecord(new Guid(targetPackageGuid), targetPackageName, "Package", ChangeType.Add, "");
+            AddAuditingRecord(new Guid(targetPackageGuid), targetPackageName, "Package", ChangeType.Create, "");
             // The in-memory model is reloaded from disk after the copy, so the new package and its
             // variables appear in Environment.
             ReadGlobalVariables();
@@ -431,7 +422,7 @@ namespace BraviDor.Data
             doc.Save(packageXmlPath);
             plugin.Path = xmlDirectory;
             Environment.Plugins.Add(plugin);
-            AddAuditingRecord(plugin.Id, plugin.Name, "Plugin", ChangeType.Add, "");
+            AddAuditingRecord(plugin.Id, plugin.Name, "Plugin", ChangeType.Create, "");
         }
 
         public void EditPlugin(Guid pluginId)
@@ -447,14 +438,14 @@ namespace BraviDor.Data
 
             var doc = XDocument.Load(packageFilePath);
 
-            plugin.Metadata.UpdateMetadata();
+            Metadata.UpdateMetadata(plugin.Metadata);
 
             if (doc.Root != null)
                 doc.Root.Remove();
 
             doc.Add(GetPluginAsXElement(plugin));
             doc.Save(packageFilePath);
-            AddAuditingRecord(plugin.Id, plugin.Name, "Plugin", ChangeType.Edit, "");
+            AddAuditingRecord(plugin.Id, plugin.Name, "Plugin", ChangeType.Update, "");
         }
 
         public void DeletePlugin(Guid pluginId)
@@ -505,7 +496,7 @@ namespace BraviDor.Data
                 Directory.CreateDirectory(xmlDirectory);
             doc.Save(storageFilePath);
             Environment.UserTargetedLayers.Add(utLayer);
-            AddAuditingRecord(utLayer.Id, utLayer.Name, utLayer.ToDisplayString(), ChangeType.Add, "");
+            AddAuditingRecord(utLayer.Id, utLayer.Name, utLayer.ToDisplayString(), ChangeType.Create, "");
         }
 
         public void EditUserTargetedLayer(Guid uTlayerId)
@@ -520,13 +511,13 @@ namespace BraviDor.Data
             var userTargetedLayerFilePath = $"{AMFileShare}\\{Environment.Id}\\config\\usertargetedlayers\\{uTlayerId}.xml";
 
             var doc = XDocument.Load(userTargetedLayerFilePath);
-            utLayer.Metadata.UpdateMetadata();
+            Metadata.UpdateMetadata(utLayer.Metadata);
             if (doc.Root != null)
                 doc.Root.Remove();
 
             doc.Add(GetUserTargetedLayerAsXElement(utLayer));
             doc.Save(userTargetedLayerFilePath);
-            AddAuditingRecord(utLayer.Id, utLayer.Name, utLayer.ToDisplayString(), ChangeType.Edit, "");
+            AddAuditingRecord(utLayer.Id, utLayer.Name, utLayer.ToDisplayString(), ChangeType.Update, "");
         }
 
         public void DeleteUserTargetedLayer(Guid utLayerId)

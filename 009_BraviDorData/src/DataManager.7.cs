@@ -1,17 +1,14 @@
 using System;
 using System.Collections.Generic;
 using System.Data;
-using System.Data.SqlClient;
 using System.IO;
 using System.Linq;
 using System.Security.Principal;
 using System.Text;
 using System.Xml.Linq;
-using AM.Data.Reader;
 using BraviDor.Data.Types;
-using BraviDor.Data.Entities;
-using BraviDor.Data.Entities.ExportObjectModel;
-using BraviDor.Data.Entities.ExportObjectModel.Packages;
+using Environment = BraviDor.Data.Types.Environment;
+using File = System.IO.File;
 using BraviDor.Data.Exceptions;
 using Ionic.Zip;
 
@@ -90,7 +87,7 @@ namespace BraviDor.Data
             {
                 try
                 {
-                    Convert.ChangeType(overriddenVariable.Value, overriddenVariable.GetType());
+                    Convert.ChangeType(overriddenVariable.Value, overriddenVariable.Type);
                 }
                 catch (Exception e)
                 {

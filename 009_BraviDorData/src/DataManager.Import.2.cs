@@ -12,9 +12,10 @@ using BraviDor.Data.Auditing;
 using BraviDor.Data.Extensions;
 using BraviDor.Data.Threading;
 using BraviDor.Data.Types;
+using Environment = BraviDor.Data.Types.Environment;
+using File = System.IO.File;
 using BraviDor.Data.Types.Import;
 using BraviDor.Data.Utilities;
-using BraviDor.Data.Utilities.FileTransfer;
 using PackageInfo = BraviDor.Data.Types.Import.PackageInfo;
 
 #endregion
@@ -71,7 +72,7 @@ namespace BraviDor.Data
                     // extracted.
                     string zipArchiveEntryName = entry.FullName.Remove(0, 12);
                     ExtractEntryWithinDirectory(entry, destination);
-                    AddAuditingRecord(Guid.Parse(Path.GetFileNameWithoutExtension(zipArchiveEntryName)), "Collection", "Collection", ChangeType.Add);
+                    AddAuditingRecord(Guid.Parse(Path.GetFileNameWithoutExtension(zipArchiveEntryName)), "Collection", "Collection", ChangeType.Create);
                 }
 
                 // This only succeeds if the archive held a file for collectionId. If it did not,
@@ -218,7 +219,7 @@ namespace BraviDor.Data
                     // a Guid for Guid.Parse to succeed.
                     string zipArchiveEntryName = entry.FullName.Remove(0, 7);
                     progress.Report($"Extracting Layer {Path.GetFileNameWithoutExtension(zipArchiveEntryName)}");
-                    AddAuditingRecord(Guid.Parse(Path.GetFileNameWithoutExtension(zipArchiveEntryName)), "Layer", "Layer", ChangeType.Add);
+                    AddAuditingRecord(Guid.Parse(Path.GetFileNameWithoutExtension(zipArchiveEntryName)), "Layer", "Layer", ChangeType.Create);
                 }
 
                 if (zip.Entries.Any(e => e.FullName.StartsWith("Packages/")))
@@ -372,7 +373,7 @@ namespace BraviDor.Data
                     if (!_doNotCreatePackageCategory && jsonPackageInfos.Any())
                     {
                         PackageInfo package = jsonPackageInfos.FirstOrDefault(p => p.Package.Id == importedGuid);
-                        if (package != null && package.PackageCategoryInfo.Id != Guid.Empty && entry.FullName.EndsWith("package.xml", StringComparison.OrdinalIgnoreCase))
+                        if (package.Package.Id == importedGuid && package.PackageCategoryInfo.Id != Guid.Empty && entry.FullName.EndsWith("package.xml", StringComparison.OrdinalIgnoreCase))
                         {
                             SetPackageCategoryForImportedPackage(importedGuid, existingPackageData);
                         }
@@ -389,7 +390,7 @@ namespace BraviDor.Data
             {
                 cancellationToken.ThrowIfCancellationRequested();
 
-                AddAuditingRecord(guid, "Package", "Package", ChangeType.Add);
+                AddAuditingRecord(guid, "Package", "Package", ChangeType.Create);
 
                 progress.CurrentCount++;
                 progress.Report();
@@ -525,7 +526,7 @@ namespace BraviDor.Data
             {
                 //Let machines know that this package has been imported.
                 AddAuditingRecord(new Guid(packageIdString), packageIdElement?.Value ?? "", "Package",
-                                  ChangeType.Add);
+                                  ChangeType.Create);
             }
 
             ReadGlobalVariables();

@@ -6,11 +6,12 @@ using System.Collections.ObjectModel;
 using System.IO;
 using System.Linq;
 using System.Xml.Linq;
-using BraviDor.Data.Creators;
 using BraviDor.Data.Exceptions;
+using BraviDor.Data.Types;
+using Environment = BraviDor.Data.Types.Environment;
+using File = System.IO.File;
 using BraviDor.Data.Import;
 using BraviDor.Data.Types.Import;
-using BraviDor.Data.Utilities.Importing;
 using Ionic.Crc;
 using Ionic.Zip;
 

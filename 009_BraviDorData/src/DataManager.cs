@@ -7,15 +7,12 @@ using System.Security;
 using System.Threading;
 using System.Threading.Tasks;
 using System.Xml.Linq;
-using AM.Data.Utilities;
-using AM.Licensing;
 using BraviDor.Data.Auditing;
-using BraviDor.Data.Entities;
 using BraviDor.Data.Exceptions;
 using BraviDor.Data.FileLocking;
-using BraviDor.Data.FileLocking.LockConditions;
 using BraviDor.Data.Threading;
 using BraviDor.Data.Types;
+using Environment = BraviDor.Data.Types.Environment;
 using File = System.IO.File;
 using Folder = BraviDor.Data.Types.Folder;
 
@@ -30,25 +27,6 @@ namespace BraviDor.Data
 
         private AMProgress _progress;
         private CancellationToken _cancellationTokenSource;
-
-        public AMFileLockingAuthority AMFileLocker {
-            get {
-                string environmentLockDirectory =
-                    Path.Combine(AMFileShare, Environment.Id.ToString(), LOCK_DIRECTORY);
-
-                // The locker is rebuilt when the environment changes, so locks always go to the
-                // current environment's lock directory.
-                if (_amFileLocker == null ||
-                    _amFileLocker.AMPath != environmentLockDirectory) {
-                    _amFileLocker = new AMFileLockingAuthority(
-                        userName: EnvironmentUser.Username.ToString());
-
-                    _amFileLocker.EstablishAMPath(environmentLockDirectory);
-                }
-
-                return _amFileLocker;
-            }
-        }
 
         private bool _doNotCreatePackageCategory;
 
@@ -381,7 +359,7 @@ namespace BraviDor.Data
                 {
                     Time = DateTime.Now,
                     Author = Windows.GetCurrentUser(),
-                    ChangeType = ChangeType.Modified,
+                    ChangeType = ChangeType.Update,
                     Change = $"Updated legacy Action Item instances for Package: {component.Name} (ID: {component.Id})",
                 };
 
@@ -479,37 +457,37 @@ namespace BraviDor.Data
             string changeStr = "";
 
             switch (changeType) {
-                case ChangeType.Add:
+                case ChangeType.Create:
                     changeStr = "Added";
                     break;
-                case ChangeType.Modified:
+                case ChangeType.Update:
                     changeStr = "Modified";
                     break;
-                case ChangeType.Removed:
+                case ChangeType.Delete:
                     changeStr = "Removed";
                     break;
-                case ChangeType.Imported:
+                case ChangeType.Import:
                     changeStr = "Imported";
                     break;
-                case ChangeType.Restarted:
+                case ChangeType.Restart:
                     changeStr = "Restarted";
                     break;
-                case ChangeType.EnableLogons:
+                case ChangeType.EnableLogon:
                     changeStr = "Enabled logons";
                     break;
-                case ChangeType.DisableLogons:
+                case ChangeType.DisableLogon:
                     changeStr = "Disabled logons";
                     break;
-                case ChangeType.DrainLogons:
+                case ChangeType.DrainLogon:
                     changeStr = "Drained logons";
                     break;
-                case ChangeType.Maintenance:
+                case ChangeType.InvokeMaintenance:
                     changeStr = "Invoked maintenance";
                     break;
-                case ChangeType.BackgroundConfiguration:
+                case ChangeType.InvokeBackgroundConfig:
                     changeStr = "Invoked background configuration";
                     break;
-                case ChangeType.Send:
+                case ChangeType.SendTo:
                     changeStr = "Sent";
                     break;
             }
@@ -561,7 +539,7 @@ namespace BraviDor.Data
                 newDocument.Add(new XElement("AuditingRecord",
                     new XElement("Time", DateTime.UtcNow.Ticks),
                     new XElement("Author", EnvironmentUser.Username),
-                    new XElement("ChangeType", ChangeType.AuditingDataCleared),
+                    new XElement("ChangeType", ChangeType.Clear),
                     new XElement("Change", "Cleared auditing data")));
 
                 //Create the directory if it doesn't exist
@@ -589,7 +567,7 @@ namespace BraviDor.Data
             ValidateCollection(collection, true);
 
             SaveCollectionToEnvironment(collection, false);
-            AddAuditingRecord(collection.Id, collection.Name, "Collection", ChangeType.Add, collection.Metadata.LastAuthor);
+            AddAuditingRecord(collection.Id, collection.Name, "Collection", ChangeType.Create, collection.Metadata.LastAuthor);
         }
 
         private void SaveCollectionToEnvironment(Collection collection, bool retainVersion)
@@ -690,7 +668,7 @@ namespace BraviDor.Data
             collectionDocument.Add(GetCollectionAsXElement(collection));
 
             collectionDocument.Save(collectionPath);
-            AddAuditingRecord(collection.Id, collection.Name, "Collection", ChangeType.Modified, collection.Metadata.LastAuthor);
+            AddAuditingRecord(collection.Id, collection.Name, "Collection", ChangeType.Update, collection.Metadata.LastAuthor);
         }
 
         public void AddCollectionPackage(Guid collectionId, Guid packageId, int defaultOrderNumber)
@@ -844,10 +822,10 @@ namespace BraviDor.Data
         {
             var parentCollections = GetParentCollections(collectionId);
 
-            // Counts how often the id appears along its own ancestor chain. A collection reachable
-            // from itself through ParentId is yielded at least twice, so a result above 1 means
-            // the parent links form a cycle. A plain chain yields the id once.
-            return parentCollections.ToList().Count(c => c.Id == collectionId) > 1;
+            // Looks for a second appearance of the id along its own ancestor chain. A collection
+            // reachable from itself through ParentId is yielded again, which means the parent
+            // links form a cycle; the walk stops there. A plain chain yields the id once.
+            return parentCollections.Where(c => c.Id == collectionId).Skip(1).Any();
         }
 
         /// <summary>

@@ -13,6 +13,8 @@ using BraviDor.Data.Auditing;
 using BraviDor.Data.FileLocking;
 using BraviDor.Data.Threading;
 using BraviDor.Data.Types;
+using Environment = BraviDor.Data.Types.Environment;
+using File = System.IO.File;
 using DiscUtils;
 using DiscUtils.Iso9660;
 using DiscUtils.Udf;
@@ -606,7 +608,7 @@ namespace BraviDor.Data
             SavePackageToEnvironment(package, false);
 
             //add auditing record for current package
-            this.AddAuditingRecord(package.Id, package.Name, "Package", ChangeType.Add, "");
+            this.AddAuditingRecord(package.Id, package.Name, "Package", ChangeType.Create, "");
         }
 
         /// <summary>
@@ -651,7 +653,7 @@ namespace BraviDor.Data
 
             //add auditing record
             if (addAuditingRecord)
-                this.AddAuditingRecord(package.Id, package.Name, "Package", ChangeType.Edit, "");
+                this.AddAuditingRecord(package.Id, package.Name, "Package", ChangeType.Update, "");
         }
         
         public void InsertPackage(Package package, ChangeType changeType)
@@ -720,7 +722,7 @@ namespace BraviDor.Data
             file.Save(path);
 
             //add auditing record for current package
-            this.AddAuditingRecord(package.Id, package.Name, "Package", ChangeType.Edit, "");
+            this.AddAuditingRecord(package.Id, package.Name, "Package", ChangeType.Update, "");
         }
         
         /// <summary>

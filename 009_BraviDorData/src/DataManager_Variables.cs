@@ -4,6 +4,9 @@ using System.IO;
 using System.Linq;
 using System.Xml.Linq;
 using BraviDor.Data.Exceptions;
+using BraviDor.Data.Types;
+using Environment = BraviDor.Data.Types.Environment;
+using File = System.IO.File;
 
 namespace BraviDor.Data
 {

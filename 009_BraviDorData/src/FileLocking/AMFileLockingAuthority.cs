@@ -3,6 +3,8 @@ using System.Collections.Generic;
 using System.IO;
 using System.Linq;
 using BraviDor.Data.Types;
+using Environment = BraviDor.Data.Types.Environment;
+using File = System.IO.File;
 
 namespace BraviDor.Data.FileLocking
 {
@@ -30,7 +32,7 @@ namespace BraviDor.Data.FileLocking
         public AMFileLockingAuthority(DataManager dm)
         {
             _dm = dm;
-            _currentUser = Environment.UserName;
+            _currentUser = System.Environment.UserName;
 
             // Without an environment the directory list stays empty, so RemoveLocks then deletes
             // nothing.
@@ -86,7 +88,7 @@ namespace BraviDor.Data.FileLocking
                 {
                     File.Delete(matchingLockFile);
                     File.WriteAllBytes(lockPath, new byte[0]);
-                    return FileLockMessage.OwnLock(_timeOutDuration, _currentUser);
+                    return FileLockMessage.OwnLock(_timeOutDuration, _currentUser, FileLockMessageEnumeration.TimeOutTill);
                 }
 
                 //Report the foreign lock because it is too young
@@ -96,7 +98,7 @@ namespace BraviDor.Data.FileLocking
                 // hour old counts as expired.
                 if (TimeSpan.Compare(_timeOutDuration, lockAge) == 1)
                 {
-                    return FileLockMessage.ForeignLock(_timeOutDuration - lockAge, lockingUser);
+                    return FileLockMessage.ForeignLock(_timeOutDuration - lockAge, lockingUser, FileLockMessageEnumeration.LockedByOtherUser);
                 }
 
                 //Lock expired
@@ -105,7 +107,7 @@ namespace BraviDor.Data.FileLocking
 
             // Reached when no lock exists or a foreign lock has expired and was deleted.
             File.WriteAllBytes(lockPath, new byte[0]);
-            return FileLockMessage.OwnLock(_timeOutDuration, _currentUser);
+            return FileLockMessage.OwnLock(_timeOutDuration, _currentUser, FileLockMessageEnumeration.TimeOutTill);
 
             #endregion
         }

@@ -3,6 +3,7 @@
  */
 using System;
 using System.Collections.Generic;
+using System.Linq;
 
 namespace BraviDor.Data.Types
 {
@@ -26,6 +27,10 @@ namespace BraviDor.Data.Types
         /// Set when an action item's variables were found by name, without an Id element.
         /// </summary>
         public bool ContainsOldFormatActionItems { get; set; }
+
+        public ActionSet GetActionSet(Guid actionSetId) => ActionSets.FirstOrDefault(a => a.Id == actionSetId);
+
+        public ActionItem GetActionItem(Guid actionSetId, Guid actionItemId) => GetActionSet(actionSetId)?.ActionItems.FirstOrDefault(i => i.Id == actionItemId);
     }
 
     public class Plugin : Component

@@ -51,5 +51,33 @@ namespace BraviDor.Data.Types
         {
             return Variables.FirstOrDefault(v => v.Id == variableId && v.ParentId == parentId);
         }
+
+        public Variable GetGlobalVariable(Guid variableId, Guid parentId) => GetVariable(variableId, parentId);
+
+        public List<Variable> GetGlobalVariables(Guid componentId) => Variables.Where(v => v.ParentId == componentId).ToList();
+
+        public IEnumerable<Computer> GetComputers(Guid collectionId) => Computers.Where(c => c.CollectionId == collectionId);
+
+        /// <summary>
+        /// Where an imported file is stored: {name}.{id}{extension} in its package's Files folder,
+        /// or in the environment's config\files folder when it belongs to no package.
+        /// </summary>
+        public string GetImportedFilePath(ImportedFile file)
+        {
+            var name = $"{System.IO.Path.GetFileNameWithoutExtension(file.Name)}.{file.Id}{System.IO.Path.GetExtension(file.Name)}";
+            return $@"{GetImportedFilesFolder(file)}\{name}";
+        }
+
+        /// <summary>
+        /// Where an imported folder is stored, as {name}.{id}.zip beside the imported files.
+        /// </summary>
+        public string GetImportedFolderPath(ImportedFolder folder) => $@"{GetImportedFilesFolder(folder)}\{folder.Name}.{folder.Id}.zip";
+
+        private string GetImportedFilesFolder(ImportedFileSystemObject item)
+        {
+            return GetComponent(item.PackageGuid) is Package
+                ? $@"{Path}\config\packages\{item.PackageGuid}\Files"
+                : $@"{Path}\config\files";
+        }
     }
 }

@@ -18,6 +18,16 @@ namespace BraviDor.Data.Types
 
     public class LayerPackage
     {
+        public LayerPackage()
+        {
+        }
+
+        public LayerPackage(Package package, int orderNumber)
+        {
+            Package = package;
+            OrderNumber = orderNumber;
+        }
+
         public Package Package { get; set; }
         public int OrderNumber { get; set; }
     }
@@ -51,6 +61,17 @@ namespace BraviDor.Data.Types
 
     public class CollectionLayer
     {
+        public CollectionLayer()
+        {
+        }
+
+        public CollectionLayer(Layer layer, int processOrderNumber)
+        {
+            Layer = layer;
+            ProcessOrderNumber = processOrderNumber;
+            InstallTarget = new InstallTarget();
+        }
+
         public Layer Layer { get; set; }
         public int ProcessOrderNumber { get; set; }
         public InstallTarget InstallTarget { get; set; }
@@ -58,6 +79,17 @@ namespace BraviDor.Data.Types
 
     public class CollectionPackage
     {
+        public CollectionPackage()
+        {
+        }
+
+        public CollectionPackage(Package package, int orderNumber)
+        {
+            Package = package;
+            OrderNumber = orderNumber;
+            InstallTarget = new InstallTarget();
+        }
+
         public Package Package { get; set; }
         public int OrderNumber { get; set; }
         public InstallTarget InstallTarget { get; set; }

@@ -24,8 +24,15 @@ namespace BraviDor.Data.Extensions
         }
     }
 
-    public static class DistinctExtensions
+    public static class ModelExtensions
     {
+        /// <summary>
+        /// The Guid the text holds, or Guid.Empty when it holds none.
+        /// </summary>
+        public static Guid ParseGuid(this string value) => Guid.TryParse(value, out var guid) ? guid : Guid.Empty;
+
+        public static string ToDisplayString(this BraviDor.Data.Types.UserTargetedLayer layer) => "User Targeted Layer";
+
         /// <summary>
         /// The first element of each key, in order.
         /// </summary>
