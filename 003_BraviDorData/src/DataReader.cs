@@ -1040,7 +1040,7 @@ namespace BraviDor.Data
                     Name = environmentElement.Element("Name").Value,
                     Description = descriptionElement == null ? string.Empty : descriptionElement.Value,
                     OrderNumber = orderNumberElement == null ? 0 : int.Parse(orderNumberElement.Value),
-                    Path = Path.Combine($@"{AMFileShare}", environmentId.ToString()),
+                    Path = $@"{AMFileShare}\{environmentId}",
                     Prefix = prefixElement == null ? string.Empty : prefixElement.Value,
                     Type = (typeElement != null && !string.IsNullOrEmpty(typeElement.Value)) ? (EnvironmentType)(int.Parse(typeElement.Value)) : EnvironmentType.Test,
                     IsReportingEnabled = (reportingEnabledElement == null || ((!string.IsNullOrEmpty(reportingEnabledElement.Value)) && (bool.Parse(reportingEnabledElement.Value))))

@@ -632,7 +632,7 @@ namespace BraviDor.Data
         public void CopyAmObject(IAMObject amObject, string nameOfCopy, Guid idOfCopy, params object[] parameters)
         {
             AMProgress amProgress = new AMProgress(delegate (ProgressInfo a) { });
-            this.CopyAmObjecTask(amObject, nameOfCopy, idOfCopy, amProgress, default(CancellationToken), parameters).Wait(_cancellationTokenSource);
+            this.CopyAmObjecTask(amObject, nameOfCopy, idOfCopy, amProgress, default(CancellationToken), parameters).Wait();
         }
 
         private string Encrypt(string plainText)

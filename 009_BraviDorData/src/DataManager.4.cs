@@ -207,11 +207,9 @@ namespace BraviDor.Data
         public void ImportCollection(string archivePath, Guid collectionId, Guid parentCollectionId, List<string> layerList, List<string> packageList, List<string> fileList, bool includeMedia = false)
         {
             AMProgress progress = new AMProgress();
-            // The async method is wrapped in a Task and run synchronously with runSync set to
-            // true. The lambda only starts the inner task and does not wait for it, so the code
-            // after its first real await may still be running when this method returns.
-            var runTask = new Task(() => ImportCollectionAsync(archivePath, collectionId, parentCollectionId, layerList, packageList, fileList, progress, default, includeMedia, true).ConfigureAwait(false));
-            runTask.RunSynchronously();
+            // The async method runs with runSync set to true and is waited for, so its errors
+            // reach the caller.
+            ImportCollectionAsync(archivePath, collectionId, parentCollectionId, layerList, packageList, fileList, progress, default, includeMedia, true).GetAwaiter().GetResult();
         }
 
         /// <summary>
@@ -263,10 +261,8 @@ namespace BraviDor.Data
                 //If there are exclusions, get all layers except the ones on the list
                 if (layerList != null && layerList.Any())
                 {
-                    // An entry is kept when its name fails to end with at least one listed id plus
-                    // ".xml". A single id therefore excludes that layer; with several ids, nearly
-                    // every entry stays.
-                    layerEntries = zip.Entries.Where(e => e.FileName.StartsWith(@"Layers/") && layerList.Any(c => !e.FileName.EndsWith(c + ".xml"))).ToList();
+                    // An entry is kept when its name ends with none of the listed ids plus ".xml".
+                    layerEntries = zip.Entries.Where(e => e.FileName.StartsWith(@"Layers/") && layerList.All(c => !e.FileName.EndsWith(c + ".xml"))).ToList();
                 }
 
                 //Extract layers
@@ -316,10 +312,8 @@ namespace BraviDor.Data
         public void ImportLayers(string archivePath, List<string> layerList, List<string> packageList, List<string> fileList, bool includeMedia)
         {
             AMProgress progress = new AMProgress();
-            // The synchronous wrapper starts the inner task the same way as ImportCollection and
-            // does not wait for it to finish.
-            var runTask = new Task(() => ImportLayersAsync(archivePath, layerList, packageList,fileList, progress, default, includeMedia, true).ConfigureAwait(false));
-            runTask.RunSynchronously();
+            // The synchronous wrapper waits for the import the same way as ImportCollection.
+            ImportLayersAsync(archivePath, layerList, packageList,fileList, progress, default, includeMedia, true).GetAwaiter().GetResult();
         }
 
         /// <summary>
@@ -348,10 +342,8 @@ namespace BraviDor.Data
 
             if (packageExclusionList != null && packageExclusionList.Any())
             {
-                // An entry is kept when it fails to contain at least one id in the list. With a
-                // single id, that id's entries are skipped; with several ids, an entry contains at
-                // most one of them and is kept.
-                packageEntries = zip.Entries.Where(e => e.FileName.StartsWith(@"Packages/") && packageExclusionList.Any(c => !e.FileName.Contains(c))).ToList();
+                // An entry is kept when it contains none of the ids in the list.
+                packageEntries = zip.Entries.Where(e => e.FileName.StartsWith(@"Packages/") && packageExclusionList.All(c => !e.FileName.Contains(c))).ToList();
             }
 
             //Reference a list for all the packages that are being imported
@@ -573,13 +565,10 @@ namespace BraviDor.Data
                             {
                                 if (fileList != null && fileList.Any())
                                 {
-                                    foreach (string fileId in fileList)
+                                    //Extract files that no listed name/path within zip excludes
+                                    if (fileList.All(fileId => !entry.FileName.EndsWith(fileId)))
                                     {
-                                        //Extract files that are wanted by name/path within zip
-                                        if (!entry.FileName.EndsWith(fileId))
-                                        {
-                                            ExtractEntryWithinFolder(entry, filesConfigLocation);
-                                        }
+                                        ExtractEntryWithinFolder(entry, filesConfigLocation);
                                     }
                                 }
                                 else
@@ -592,8 +581,8 @@ namespace BraviDor.Data
                 }
             }
 
-            // Package.xml must exist after extraction. packageCategoryId must parse as a Guid
-            // below, so an empty string throws there.
+            // Package.xml must exist after extraction. An empty packageCategoryId counts as no
+            // target category.
             string packageFileName = $@"{AMFileShare}\{Environment.Id}\config\packages\{packageIdString}\Package.xml";
             System.Xml.Linq.XDocument doc = System.Xml.Linq.XDocument.Load(packageFileName);
 
@@ -601,7 +590,7 @@ namespace BraviDor.Data
             System.Xml.Linq.XElement packageCategoryElement = rootElement.Element("PackageCategoryId");
 
             //If no target category is given, keep the package's own category only when it exists in the environment
-            if (rootElement != null && Guid.Parse(packageCategoryId) == Guid.Empty && packageCategoryElement != null)
+            if (rootElement != null && (string.IsNullOrEmpty(packageCategoryId) || Guid.Parse(packageCategoryId) == Guid.Empty) && packageCategoryElement != null)
             {
                 Guid pkgcategoryidGuid;
                 if (Guid.TryParse(packageCategoryElement.Value, out pkgcategoryidGuid) && pkgcategoryidGuid != Guid.Empty)
@@ -611,18 +600,18 @@ namespace BraviDor.Data
                     if (pkgCategory is null)
                     {
                         //Set new package category as root as it doesn't exist
-                        rootElement.Element("PackageCategoryId").SetValue(packageCategoryId);
+                        rootElement.Element("PackageCategoryId").SetValue(packageCategoryId ?? string.Empty);
                     }
                 }
                 else
                 {
-                    rootElement.Element("PackageCategoryId").SetValue(packageCategoryId);
+                    rootElement.Element("PackageCategoryId").SetValue(packageCategoryId ?? string.Empty);
                 }
             }
             else
             {
                 //This overwrites existing category settings and always uses the settings from the target for an existing package. This can't be used when assigning new packages.
-                rootElement.Element("PackageCategoryId").SetValue(packageCategoryId);
+                rootElement.Element("PackageCategoryId").SetValue(packageCategoryId ?? string.Empty);
             }
 
             doc.Save(packageFileName);
@@ -665,10 +654,8 @@ namespace BraviDor.Data
         public void ImportPackage(string packageArchivePath, List<string> fileList, string packageIdString, string packageCategoryId, bool includeMedia = false)
         {
             AMProgress progress = new AMProgress();
-            // The synchronous wrapper starts the inner task the same way as ImportCollection and
-            // does not wait for it to finish.
-            var runTask = new Task(() => ImportPackageAsync(packageArchivePath, fileList, packageIdString, packageCategoryId, progress, default, includeMedia, true).ConfigureAwait(false));
-            runTask.RunSynchronously();
+            // The synchronous wrapper waits for the import the same way as ImportCollection.
+            ImportPackageAsync(packageArchivePath, fileList, packageIdString, packageCategoryId, progress, default, includeMedia, true).GetAwaiter().GetResult();
         }
 
         private void SetPackageCategoryForImportedPackage(Guid packageId, ImportedPackagesAndCategories packagesAndCategories)
@@ -738,6 +725,14 @@ namespace BraviDor.Data
                 !targetPath.StartsWith(basePath + Path.DirectorySeparatorChar, StringComparison.OrdinalIgnoreCase))
             {
                 throw new InvalidDataException($"Archive entry '{entry.FileName}' resolves outside the target folder.");
+            }
+
+            // Archives name the share's folders "Packages/", "Layers/", "Files/"...; the share
+            // keeps them in lower case, which a case-sensitive file system tells apart.
+            int topFolderEnd = entry.FileName.IndexOf('/');
+            if (topFolderEnd > 0)
+            {
+                entry.FileName = entry.FileName.Substring(0, topFolderEnd).ToLowerInvariant() + entry.FileName.Substring(topFolderEnd);
             }
 
             // Existing files are overwritten without prompting, so re-importing the same archive

@@ -59,7 +59,9 @@ namespace BraviDor.Data
                 // Only files directly in this directory are handled here. Subdirectories are
                 // walked further down, and a Files subdirectory is skipped because its content is
                 // copied per imported item with renamed Ids.
-                foreach (var file in Directory.GetFiles(sourceDirectory))
+                // Sorted by name, as Windows lists them, so GlobalVariables.xml gives the new
+                // variable ids before VariableFilters.xml looks them up.
+                foreach (var file in Directory.GetFiles(sourceDirectory).OrderBy(f => f, StringComparer.OrdinalIgnoreCase))
                 {
                     var filename = Path.GetFileName(file);
                     var destFile = Path.Combine(destDirectory, filename);

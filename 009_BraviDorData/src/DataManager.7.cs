@@ -310,7 +310,7 @@ namespace BraviDor.Data
                         .Select(a => new {a, split = a.fileName.Split('.')[0]})
                         .Select(a => new {a, extension = a.a.fileName.Substring(a.a.fileName.LastIndexOf('.')+1)})
                         .Where(a => Guid.TryParse(a.extension, out var tryparse) ||
-                                    !(!a.a.a.filePath.EndsWith("zip") || a.a.a.filePath.EndsWith(@"\backup_incorrectnaming_files.zip")) ||
+                                    !(!a.a.a.filePath.EndsWith("zip") || a.a.a.fileName.Equals("backup_incorrectnaming_files.zip")) ||
                                     Guid.TryParse(a.a.split, out tryparse))
                         .Select(a => a.a.a.filePath).Distinct().ToList();
 

@@ -162,17 +162,12 @@ namespace BraviDor.Data
                                        bool includeMedia = false)
         {
             AMProgress progress = new AMProgress();
-            // The wrapped call returns a Task that the lambda never awaits. RunSynchronously only
-            // waits for the lambda itself. The call passes runSync = true so the nested layer and
-            // package imports take their synchronous branches, and an uncancellable token is
-            // supplied.
-            Task task = new Task(() =>
-            {
-                ImportCollectionAsyncMS(archivePath, collectionId, parentCollectionId, layerList,
-                                        packageList,
-                                        fileList, progress, new CancellationToken(), includeMedia, true).ConfigureAwait(false);
-            });
-            task.RunSynchronously();
+            // The call is waited for, so its errors reach the caller. It passes runSync = true so
+            // the nested layer and package imports take their synchronous branches, and an
+            // uncancellable token is supplied.
+            ImportCollectionAsyncMS(archivePath, collectionId, parentCollectionId, layerList,
+                                    packageList,
+                                    fileList, progress, new CancellationToken(), includeMedia, true).GetAwaiter().GetResult();
         }
 
 
@@ -201,13 +196,11 @@ namespace BraviDor.Data
 
                 List<ZipArchiveEntry> zipArchiveEntries = zip.Entries.Where(e => e.FullName.StartsWith("Layers/"))
                                                              .ToList();
-                // With a non-empty layerList, an entry is kept when at least one list item is not
-                // its suffix. A list with two or more different names therefore matches every
-                // entry.
+                // With a non-empty layerList, an entry is kept when no list item is its suffix.
                 if (layerList != null && layerList.Any())
                 {
                     zipArchiveEntries = zip.Entries.Where(e => e.FullName.StartsWith("Layers/")
-                                                               && layerList.Any(c => !e.FullName.EndsWith(c + ".xml")))
+                                                               && layerList.All(c => !e.FullName.EndsWith(c + ".xml")))
                                            .ToList();
                 }
 
@@ -259,11 +252,7 @@ namespace BraviDor.Data
             AMProgress progress = new AMProgress();
             // The same pattern as ImportCollectionMS: runSync = true selects the synchronous
             // package branch inside ImportLayersAsyncMS.
-            Task task = new Task(() =>
-            {
-                ImportLayersAsyncMS(archivePath, layerList, packageList, fileList, progress, new CancellationToken(), includeMedia, true).ConfigureAwait(false);
-            });
-            task.RunSynchronously();
+            ImportLayersAsyncMS(archivePath, layerList, packageList, fileList, progress, new CancellationToken(), includeMedia, true).GetAwaiter().GetResult();
         }
 
 
@@ -281,10 +270,9 @@ namespace BraviDor.Data
                                                .ToList();
             if (packageExclusionList != null && packageExclusionList.Any())
             {
-                // As with layers, the "Any not Contains" test keeps an entry unless every listed
-                // item occurs in its name.
+                // As with layers, an entry is kept when no listed item occurs in its name.
                 entries = zip.Entries.Where(e => e.FullName.StartsWith("Packages/")
-                                                 && packageExclusionList.Any(c => !e.FullName.Contains(c)))
+                                                 && packageExclusionList.All(c => !e.FullName.Contains(c)))
                              .ToList();
             }
 
@@ -310,7 +298,7 @@ namespace BraviDor.Data
             if (fileExclusionList != null && fileExclusionList.Any())
             {
                 files = zip.Entries.Where(e => e.FullName.StartsWith("Files/")
-                                               && fileExclusionList.Any(c => !e.FullName.Contains(c))).ToList();
+                                               && fileExclusionList.All(c => !e.FullName.Contains(c))).ToList();
             }
 
             progress.Report("Calculating files to import...");
@@ -334,12 +322,12 @@ namespace BraviDor.Data
             ImportedPackagesAndCategories existingPackageData = new ImportedPackagesAndCategories();
             // Category data comes from contents.xml, and reading it throws when that entry is
             // missing. That is why it is read only when there are packages. If the manifest has no
-            // Packages element the result is null, and the Any() call further down would then
-            // throw.
+            // Packages element the package list is null, and the Any() call further down would
+            // then throw.
             if (packages.Count > 0)
             {
-                jsonPackageInfos = ReadImportedPackageCategoriesMS(zip);
-                existingPackageData.PackageInfos = jsonPackageInfos;
+                existingPackageData = ReadImportedPackageCategoriesMS(zip);
+                jsonPackageInfos = existingPackageData.PackageInfos;
             }
 
             foreach (ZipArchiveEntry entry in packages)
@@ -481,15 +469,10 @@ namespace BraviDor.Data
                             {
                                 if (fileList != null && fileList.Any())
                                 {
-                                    // Each entry is extracted once for every list item it does not
-                                    // end with. With more than one item an entry can be written
-                                    // several times, and overwrite makes repeats harmless.
-                                    foreach (string file in fileList)
+                                    // An entry is extracted once, when it ends with no list item.
+                                    if (fileList.All(file => !entry.FullName.EndsWith(file)))
                                     {
-                                        if (!entry.FullName.EndsWith(file))
-                                        {
-                                            ExtractEntryWithinDirectory(entry, fileDestination);
-                                        }
+                                        ExtractEntryWithinDirectory(entry, fileDestination);
                                     }
                                 }
                                 else
@@ -509,9 +492,9 @@ namespace BraviDor.Data
             XDocument xDoc = XDocument.Load(packageFilePath);
             XElement packageElement = xDoc.Root;
 
-            // The category element must already exist in the file. An empty packageCategoryId
-            // writes an empty value.
-            packageElement.Element("PackageCategoryId").SetValue(packageCategoryId);
+            // The category element must already exist in the file. An empty or missing
+            // packageCategoryId writes an empty value.
+            packageElement.Element("PackageCategoryId").SetValue(packageCategoryId ?? string.Empty);
             xDoc.Save(packageFilePath);
 
 
@@ -583,10 +566,10 @@ namespace BraviDor.Data
         }
 
 
-        private List<PackageInfo> ReadImportedPackageCategoriesMS(ZipArchive zip)
+        private ImportedPackagesAndCategories ReadImportedPackageCategoriesMS(ZipArchive zip)
         {
             //Use parse package categories and package xml files to get imported package ids
-            List<PackageInfo> importedPackageCategories;
+            ImportedPackagesAndCategories importedPackageCategories;
             try
             {
                 // First throws when contents.xml is absent. That exception, like any parse
@@ -599,14 +582,18 @@ namespace BraviDor.Data
                     XElement packagesElement = contentsElement?.Element("Packages");
                     if (packagesElement == null)
                     {
-                        return null;
+                        return default;
                     }
                     // This checks for the first Package child only to choose between an empty list
                     // and a parsed one.
-                    importedPackageCategories = new List<PackageInfo>(packagesElement.Element("Package") == null
+                    importedPackageCategories = new ImportedPackagesAndCategories
+                    {
+                        PackageInfos = new List<PackageInfo>(packagesElement.Element("Package") == null
                                                                           ? new List<PackageInfo>()
                                                                           : GetPackageInfo(packagesElement
-                                                                                              .Elements("Package")));
+                                                                                              .Elements("Package"))),
+                        Categories = GetPackageCategoryInfo(contentsElement)
+                    };
 
                 }
             }

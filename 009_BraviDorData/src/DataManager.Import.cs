@@ -81,7 +81,7 @@ namespace BraviDor.Data
         private ImportedPackagesAndCategories ReadImportedPackageCategories(ZipFile zip)
         {
             var packageInfo = new List<PackageInfo>();
-            var packageCategories = new List<PackageCategory>();
+            var packageCategories = new List<PackageCategoryInfo>();
             try
             {
                 // First throws when the archive has no contents.xml (matched case-insensitively).
@@ -99,20 +99,7 @@ namespace BraviDor.Data
                         packageInfo = new List<PackageInfo>(packages.Element("Package") == null ? new List<PackageInfo>() : GetPackageInfo(packages.Elements("Package")));
                     }
 
-                    var packageCatsElements = metaData?.Element("PackageCategories");
-                    if (packageCatsElements != null)
-                    {
-                        foreach (var packageCatElement in packageCatsElements.Elements("PackageCategory"))
-                        {
-                            var name = packageCatElement.Element("CategoryName").Value;
-                            var id = packageCatElement.Element("CategoryID").Value;
-                            var parentId = packageCatElement.Element("CategoryParentID").Value;
-                            // Guid.Parse throws on a missing or badly formed id. The catch below
-                            // reports this as the general read error.
-                            var cat = new PackageCategory { Name = name, Id = Guid.Parse(id), ParentId = Guid.Parse(parentId) };
-                            packageCategories.Add(cat);
-                        }
-                    }
+                    packageCategories = GetPackageCategoryInfo(metaData);
                 }
             }
             catch (Exception e)
@@ -127,8 +114,31 @@ namespace BraviDor.Data
             return new ImportedPackagesAndCategories
             {
                 PackageInfos = packageInfo,
-                Categories = packageCategories.Select(pc => new PackageCategoryInfo { Id = pc.Id, Name = pc.Name, ParentId = pc.ParentId }).ToList()
+                Categories = packageCategories
             };
+        }
+
+        /// <summary>
+        /// The package categories that an archive's contents.xml lists.
+        /// </summary>
+        private static List<PackageCategoryInfo> GetPackageCategoryInfo(XElement metaData)
+        {
+            var packageCategories = new List<PackageCategoryInfo>();
+            var packageCatsElements = metaData?.Element("PackageCategories");
+            if (packageCatsElements != null)
+            {
+                foreach (var packageCatElement in packageCatsElements.Elements("PackageCategory"))
+                {
+                    var name = packageCatElement.Element("CategoryName").Value;
+                    var id = packageCatElement.Element("CategoryID").Value;
+                    var parentId = packageCatElement.Element("CategoryParentID").Value;
+                    // Guid.Parse throws on a missing or badly formed id. The callers report this
+                    // as the general read error.
+                    packageCategories.Add(new PackageCategoryInfo { Name = name, Id = Guid.Parse(id), ParentId = Guid.Parse(parentId) });
+                }
+            }
+
+            return packageCategories;
         }
 
         /// <summary>

@@ -33,7 +33,7 @@ namespace BraviDor.Data
         /// <param name="destination"></param>
         public void PerformFileOperationsSynchronously(string source, string destination)
         {
-            MoveFilesTask(source, destination, DiscardProgress, default(CancellationToken)).Wait(_cancellationTokenSource);
+            MoveFilesTask(source, destination, DiscardProgress, default(CancellationToken)).Wait();
         }
 
         /// <summary>
@@ -271,7 +271,7 @@ namespace BraviDor.Data
                 // metacharacters. Only the first match is replaced, giving the relative path. For
                 // example, source C:\src and entry C:\src\a\b.txt give a\b.txt.
                 Regex regex = new Regex(Regex.Escape(source));
-                string replace = regex.Replace(entry, "", 1).Trim('\\');
+                string replace = regex.Replace(entry, "", 1).Trim('\\', '/');
                 string destEntry = Path.Combine(destination, replace);
                 amProgress.Report($"Copying {"\\" + replace}");
                 // Entries come from a recursive enumeration, so a file may be met before its
@@ -645,8 +645,7 @@ namespace BraviDor.Data
             package.Path = pathToFile;
 
             //remove existing package from environment (if present)
-            if (this.Environment.Packages.Any(p => p.Id == package.Id))
-                this.Environment.Packages.Remove(package);
+            this.Environment.Packages.RemoveAll(p => p.Id == package.Id);
 
             //add back package
             this.Environment.Packages.Add(package);

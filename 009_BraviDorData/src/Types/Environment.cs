@@ -59,25 +59,30 @@ namespace BraviDor.Data.Types
         public IEnumerable<Computer> GetComputers(Guid collectionId) => Computers.Where(c => c.CollectionId == collectionId);
 
         /// <summary>
-        /// Where an imported file is stored: {name}.{id}{extension} in its package's Files folder,
-        /// or in the environment's config\files folder when it belongs to no package.
+        /// Where an imported file is: {name}.{id}{extension} in its package's Files folder or in
+        /// the environment's config\files folder, or under its old name {name}.{id} there; a
+        /// file found nowhere gets the config\files path.
         /// </summary>
         public string GetImportedFilePath(ImportedFile file)
         {
-            var name = $"{System.IO.Path.GetFileNameWithoutExtension(file.Name)}.{file.Id}{System.IO.Path.GetExtension(file.Name)}";
-            return $@"{GetImportedFilesFolder(file)}\{name}";
+            return GetImportedItemPath(file, $"{System.IO.Path.GetFileNameWithoutExtension(file.Name)}.{file.Id}{System.IO.Path.GetExtension(file.Name)}");
         }
 
         /// <summary>
-        /// Where an imported folder is stored, as {name}.{id}.zip beside the imported files.
+        /// Where an imported folder is, as {name}.{id}.zip beside the imported files.
         /// </summary>
-        public string GetImportedFolderPath(ImportedFolder folder) => $@"{GetImportedFilesFolder(folder)}\{folder.Name}.{folder.Id}.zip";
+        public string GetImportedFolderPath(ImportedFolder folder) => GetImportedItemPath(folder, $"{folder.Name}.{folder.Id}.zip");
 
-        private string GetImportedFilesFolder(ImportedFileSystemObject item)
+        private string GetImportedItemPath(ImportedFileSystemObject item, string storedName)
         {
-            return GetComponent(item.PackageGuid) is Package
-                ? $@"{Path}\config\packages\{item.PackageGuid}\Files"
-                : $@"{Path}\config\files";
+            // Joined as Directory.GetFiles joins a folder and a name, so callers can compare the two.
+            var places = new[]
+            {
+                GetComponent(item.PackageGuid) is Package ? System.IO.Path.Combine($@"{Path}\config\packages\{item.PackageGuid}\Files", storedName) : null,
+                System.IO.Path.Combine($@"{Path}\config\files", storedName),
+                System.IO.Path.Combine($@"{Path}\config\files", $"{item.Name}.{item.Id}")
+            };
+            return places.FirstOrDefault(place => place != null && System.IO.File.Exists(place)) ?? places[1];
         }
     }
 }

@@ -32,6 +32,7 @@ namespace Net48Tests.Data
                 key.SetValue(BraviDor.Data.Registry.EnvironmentValueName, EnvId.ToString());
             }
 
+            Directory.CreateDirectory($"{Config}/files");
             Write("config/Environment.xml", $"<Environment><Id>{EnvId}</Id><Name>Test env</Name><Prefix>TST</Prefix><Type>2</Type><Version>1.2</Version></Environment>");
             Write($"config/categories/{CategoryId}.xml", $"<ConfigurationCategory><Id>{CategoryId}</Id><Name>Apps</Name></ConfigurationCategory>");
             Write($"config/packagecategories/{PackageCategoryId}.xml", $"<PackageCategory><Id>{PackageCategoryId}</Id><Name>Office</Name></PackageCategory>");
@@ -80,7 +81,7 @@ namespace Net48Tests.Data
                 $"<UserTargetedLayer><Id>{UtlId}</Id><Name>Finance</Name><AutoAddPrefix>true</AutoAddPrefix><SecurityGroup>FIN</SecurityGroup>" +
                 $"<Packages><Package><PackageId>{PackageId}</PackageId></Package><Package><PackageId>{PackageId}</PackageId></Package></Packages></UserTargetedLayer>");
             Write($"config/collections/{CollectionId}.xml",
-                $"<Collection><Id>{CollectionId}</Id><Name>Servers</Name><EventMapId>{EventMapId}</EventMapId>" +
+                $"<Collection><Id>{CollectionId}</Id><Name>Servers</Name><ParentId /><EventMapId>{EventMapId}</EventMapId>" +
                 $"<CollectionLayers><CollectionLayer><LayerId>{LayerId}</LayerId><ProcessOrderNumber>1</ProcessOrderNumber></CollectionLayer></CollectionLayers>" +
                 $"<CollectionPackages><CollectionPackage><PackageId>{PackageId}</PackageId><OrderNumber>5</OrderNumber><InstallTarget><InstallTargetType>Appstack</InstallTargetType></InstallTarget></CollectionPackage></CollectionPackages>" +
                 $"<OverriddenVariables><Variable><Id>{StringVarId}</Id><ParentId>{PluginId}</ParentId><Value>collection value</Value></Variable>" +
