@@ -1,6 +1,6 @@
 /*
  * Wraps one DirectoryEntry and provides typed reads of its attributes, value appends, integer
- * writes, and a Save that commits them. Reads go through InvokeGet. Writes go to the entry's
+ * writes, and a Save that commits them. Reads go through the Properties cache. Writes go to the entry's
  * Properties cache and reach the directory only when Save is called. The wrapped entry is either
  * created from a path or taken as passed, and is not disposed here.
  */
@@ -49,9 +49,9 @@ namespace AM.Utilities
         {
             string retVal = null;
             object returnValue;
-            // InvokeGet reads the value through the entry's underlying directory object, so the
-            // name must be the directory's attribute name, such as those in ADConstants.
-            returnValue = _dirEntry.InvokeGet(propertyName);
+            // The value is read from the entry's Properties, so the name must be the directory's
+            // attribute name, such as those in ADConstants.
+            returnValue = _dirEntry.Properties[propertyName].Value;
             retVal = returnValue.ToString();
 
             return retVal;
@@ -66,10 +66,10 @@ namespace AM.Utilities
         {
             int retVal = 0;
             object returnValue;
-            returnValue = _dirEntry.InvokeGet(propertyName);
-            // The value is unboxed straight to int, so the attribute must hold a 32-bit integer
-            // such as userAccountControl.
-            retVal = (int)returnValue;
+            returnValue = _dirEntry.Properties[propertyName].Value;
+            // The value is converted to int (LDAP servers other than Active Directory hand it over
+            // as text), so the attribute must hold a 32-bit integer such as userAccountControl.
+            retVal = Convert.ToInt32(returnValue);
 
             return retVal;
         }
@@ -83,9 +83,10 @@ namespace AM.Utilities
         {
             Object[] retVal = null;
             string[] stringArrayRetVal = null;
-            // Any value that is not an object array makes the as-cast yield null, and the method
-            // then returns null.
-            retVal = _dirEntry.InvokeGet(propertyName) as Object[];
+            // An attribute holding one value gives that value alone, not an array; it becomes a
+            // one-element array. An attribute without values gives null.
+            object value = _dirEntry.Properties[propertyName].Value;
+            retVal = value as Object[] ?? (value == null ? null : new Object[] { value });
            
             if (retVal != null)
             {
@@ -117,8 +118,8 @@ namespace AM.Utilities
         public void SetPropertyInt(string propertyName, int value)
         {
             // This replaces every cached value of the attribute with the single int. It stays
-            // local until Save.
-            _dirEntry.Properties[propertyName].Value = value;
+            // local until Save. Mono's directory client commits values as text only.
+            _dirEntry.Properties[propertyName].Value = Type.GetType("Mono.Runtime") == null ? (object)value : value.ToString();
         }
 
         /// <summary>

@@ -208,12 +208,13 @@ namespace AM.Utilities
 
                     Log.Verbose("DomainPath: {0}", DomainPath);
                     DirectoryEntry dse;
-                    dse = new DirectoryEntry("LDAP://" + DomainPath + "/rootDSE");
+                    // Mono's directory client reads the root DSE from the empty DN, not from "rootDSE".
+                    dse = new DirectoryEntry("LDAP://" + DomainPath + (Type.GetType("Mono.Runtime") == null ? "/rootDSE" : "/"));
                     if (dse.Properties.Contains("defaultNamingContext"))
                     {
                         defaultNamingcontext =
                                    (string)dse.Properties["defaultNamingContext"][0];
-                        string dnPath = "LDAP://CN=Partitions," +
+                        string dnPath = "LDAP://" + DomainPath + "/CN=Partitions," +
                             dse.Properties["configurationNamingContext"].Value.ToString();
 
                         DirectoryEntry de = new DirectoryEntry(dnPath);
