@@ -87,5 +87,18 @@ namespace Net48Tests.Data
             Assert.Throws<ObjectAlreadyExistsException>(() => manager.ValidateVariable(new Variable(share.PluginId) { Id = Guid.NewGuid(), Name = "GREETING" }, true));
             Assert.Throws<Exception>(() => manager.ValidateVariable(new Variable(Guid.NewGuid()) { Id = Guid.NewGuid(), Name = "x" }, true));
         }
+
+        [Fact]
+        public void ParentCycleIsDetected()
+        {
+            var share = new TestShare();
+            Guid first = Guid.NewGuid(), second = Guid.NewGuid();
+            share.Write($"config/collections/{first}.xml", $"<Collection><Id>{first}</Id><Name>A</Name><ParentId>{second}</ParentId></Collection>");
+            share.Write($"config/collections/{second}.xml", $"<Collection><Id>{second}</Id><Name>B</Name><ParentId>{first}</ParentId></Collection>");
+            var manager = new DataManager(share.Root, share.EnvId);
+
+            Assert.True(manager.ParentCollectionWithIdExists(first));
+            Assert.False(manager.ParentCollectionWithIdExists(share.ChildCollectionId));
+        }
     }
 }
