@@ -38,8 +38,15 @@ namespace BraviDor.Data.Extensions
         /// </summary>
         public static IEnumerable<T> DistinctBy<T, TKey>(this IEnumerable<T> source, Func<T, TKey> keySelector)
         {
+            // An iterator, so each enumeration starts with its own set of seen keys.
             var seen = new HashSet<TKey>();
-            return source.Where(item => seen.Add(keySelector(item)));
+            foreach (var item in source)
+            {
+                if (seen.Add(keySelector(item)))
+                {
+                    yield return item;
+                }
+            }
         }
     }
 }
