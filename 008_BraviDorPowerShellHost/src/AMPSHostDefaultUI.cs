@@ -45,6 +45,8 @@ namespace BraviDor.PowerShellHost
 
         public override void WriteLine(string value) => DoOnWrite(value, MessageType.Info);
 
+        public override void WriteLine(ConsoleColor foregroundColor, ConsoleColor backgroundColor, string value) => DoOnWrite(value, MessageType.Info);
+
         public override void WriteErrorLine(string value) => DoOnWrite(value, MessageType.Error);
 
         public override void WriteWarningLine(string message) => DoOnWrite(message, MessageType.Warning);

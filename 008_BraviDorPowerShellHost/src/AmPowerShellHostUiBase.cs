@@ -12,7 +12,7 @@ namespace BraviDor.PowerShellHost
 
         protected void DoOnWrite(string value, MessageType messageType)
         {
-            OnWrite?.Invoke(this, new PoshWriteEventArgs(value, messageType));
+            OnWrite?.Invoke(this, new PoshWriteEventArgs(GetOutputString(value, SupportsVirtualTerminal), messageType));
         }
 
         protected void DoOnWriteProgress(string activity, string statusDescription, int percentComplete)

@@ -70,6 +70,20 @@ namespace Net10Tests
         }
 
         [Fact]
+        public void ColouredAndFormattedOutputReachesTheUiAsPlainLines()
+        {
+            var (ui, writes, _) = RecordingUi();
+            using (var shell = new AMPowerShell("TestHost", null, ui))
+            {
+                shell.InvokeCommand("Write-Host 'red text' -ForegroundColor Red");
+                Assert.Equal(new[] { "red text" }, writes.Select(w => w.Message));
+                shell.InvokeCommand("Get-ChildItem '" + Path.GetTempPath() + "' | Select-Object -First 2 | Out-Host");
+            }
+            Assert.True(writes.Count > 1);
+            Assert.DoesNotContain(writes, w => w.Message.Contains("\u001b"));
+        }
+
+        [Fact]
         public void GetPsObjectListHandlesOneManyAndNull()
         {
             var one = new PSObject(1);

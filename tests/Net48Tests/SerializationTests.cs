@@ -29,17 +29,20 @@ namespace Net48Tests
     {
         public int X;
         public int Y;
+        public string Label;
         public XmlSchema GetSchema() => null;
         public void ReadXml(XmlReader reader)
         {
             X = int.Parse(reader.GetAttribute("x"));
             Y = int.Parse(reader.GetAttribute("y"));
+            Label = reader.GetAttribute("label");
             reader.Skip();
         }
         public void WriteXml(XmlWriter writer)
         {
             writer.WriteAttributeString("x", X.ToString());
             writer.WriteAttributeString("y", Y.ToString());
+            writer.WriteAttributeString("label", Label);
         }
     }
 
@@ -94,10 +97,10 @@ namespace Net48Tests
         [Fact]
         public void XmlSerializableRoundTripsThroughXElement()
         {
-            XElement element = new Point { X = 3, Y = 4 }.ToXElement<Point>();
+            XElement element = new Point { X = 3, Y = 4, Label = "Zoë Müller" }.ToXElement<Point>();
             var back = element.FromXElement<Point>();
             Assert.Equal("3", element.Attribute("x").Value);
-            Assert.Equal((3, 4), (back.X, back.Y));
+            Assert.Equal((3, 4, "Zoë Müller"), (back.X, back.Y, back.Label));
         }
     }
 }

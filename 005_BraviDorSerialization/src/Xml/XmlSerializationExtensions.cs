@@ -20,7 +20,7 @@ namespace BraviDor.Serialization.Xml
                 var xmlSerializer = new XmlSerializer(typeof(T));
                 var xsn = new XmlSerializerNamespaces(new[] { new XmlQualifiedName("", "") });
                 xmlSerializer.Serialize(streamWriter, obj, xsn);
-                return XElement.Parse(System.Text.Encoding.ASCII.GetString(memoryStream.ToArray()));
+                return XElement.Parse(System.Text.Encoding.UTF8.GetString(memoryStream.ToArray()));
             }
         }
 
