@@ -1,7 +1,7 @@
 /*
  * Stand-in for the outside Win32.Msi wrapper of Windows Installer (msi.dll), which does not exist
  * here. MsiQueryProductStateW answers from the registry's Uninstall\{productCode} key, where
- * installed products are listed, and never throws.
+ * installed products are listed, and never throws. A code that is not a braced GUID is an invalid argument.
  */
 using System;
 using Microsoft.Win32;
@@ -35,6 +35,10 @@ namespace Win32.Msi
 
         public static INSTALLSTATE MsiQueryProductStateW(string productCode)
         {
+            if (!Guid.TryParseExact(productCode, "B", out _))
+            {
+                return INSTALLSTATE.INSTALLSTATE_INVALIDARG;
+            }
             try
             {
                 using (var key = Registry.LocalMachine.OpenSubKey(UninstallKey + "\\" + productCode))

@@ -2,6 +2,7 @@ using System;
 using System.DirectoryServices;
 using CSI.Core;
 using System.Security.Principal;
+using System.Text.RegularExpressions;
 
 namespace AM.Utilities
 {
@@ -158,7 +159,10 @@ namespace AM.Utilities
                     // _adsPath = "LDAP://DC=targetDomain,DC=com/CN=win7,CN=Computers" or
                     // _adsPath = "gc://win7.targetdomain.com/targetDomain.com"
 
-                    DirectoryEntry deADSI = new DirectoryEntry(_adsPath);
+                    // Mono's directory client takes only the LDAP scheme: there a global catalog path is
+                    // read over LDAP from port 3268 of the same server.
+                    DirectoryEntry deADSI = new DirectoryEntry(Type.GetType("Mono.Runtime") == null ? _adsPath
+                        : Regex.Replace(_adsPath, "^gc://([^/]*)", "LDAP://$1:3268", RegexOptions.IgnoreCase));
                     PropertyValueCollection pvc = deADSI.Properties["SamAccountName"];
                     if (pvc != null && pvc.Count > 0)
                     {

@@ -32,6 +32,7 @@ namespace Net48Tests
             Assert.True(Util.ValidateUserAccountFormat("jan.de.vries@localhost", out var user, out var domain, out var format));
             Assert.Equal(("jan", "localhost", UserAccountFormat.UPN), (user, domain, format));
             Assert.Equal("LOCALDOM", Util.GetNetBIOSName("LDAP://localhost/DC=localhost"));
+            Assert.Equal("jan", new ADUser("GC://localhost/CN=jan,CN=Users,DC=localhost").SamAccountName);
 
             Assert.True(Util.GetAccountInDomainUserFormat("jan.de.vries@localhost", out var account));
             Assert.Equal(@"LOCALDOM\jan", account);

@@ -165,6 +165,7 @@ namespace Net48Tests
             Assert.Equal(new List<string> { "Netherlands" }, SystemInfo.Instance.CountryList);
             Assert.True(MsiUtil.IsMsiProductExistFromMsiQueryState(productCode));
             Assert.False(MsiUtil.IsMsiProductExistFromMsiQueryState("{" + Guid.NewGuid() + "}"));
+            Assert.False(MsiUtil.IsMsiProductExistFromMsiQueryState(""));
         }
 
         [Fact]
