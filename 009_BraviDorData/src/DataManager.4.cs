@@ -1,4 +1,5 @@
 using BraviDor.Data.Auditing;
+using BraviDor.Data.Extensions;
 using BraviDor.Data.Threading;
 using BraviDor.Data.Types;
 using Environment = BraviDor.Data.Types.Environment;
@@ -727,13 +728,7 @@ namespace BraviDor.Data
                 throw new InvalidDataException($"Archive entry '{entry.FileName}' resolves outside the target folder.");
             }
 
-            // Archives name the share's folders "Packages/", "Layers/", "Files/"...; the share
-            // keeps them in lower case, which a case-sensitive file system tells apart.
-            int topFolderEnd = entry.FileName.IndexOf('/');
-            if (topFolderEnd > 0)
-            {
-                entry.FileName = entry.FileName.Substring(0, topFolderEnd).ToLowerInvariant() + entry.FileName.Substring(topFolderEnd);
-            }
+            entry.FileName = ZipExtensions.ToShareEntryName(entry.FileName);
 
             // Existing files are overwritten without prompting, so re-importing the same archive
             // replaces earlier extracted content.

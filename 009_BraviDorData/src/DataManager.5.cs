@@ -8,6 +8,7 @@ using System.Threading;
 using System.Threading.Tasks;
 using System.Xml.Linq;
 using BraviDor.Data.Auditing;
+using BraviDor.Data.Extensions;
 using BraviDor.Data.FileLocking;
 using BraviDor.Data.MediaConfig;
 using BraviDor.Data.Threading;
@@ -40,7 +41,7 @@ namespace BraviDor.Data
                 {
                     var relativePath = collectionEntry.FileName.Remove(0, 12);
 
-                    collectionEntry.Extract(basePath, ExtractExistingFileAction.OverwriteSilently);
+                    ExtractEntryWithinFolder(collectionEntry, basePath);
                     progress.CurrentCount += collectionEntry.UncompressedSize;
                     progress.Report("Importing collections.", false);
                     AddAuditingRecord(Guid.Parse(Path.GetFileNameWithoutExtension(relativePath)), "Collection", "Collection", ChangeType.Import, "");
@@ -73,7 +74,7 @@ namespace BraviDor.Data
 
             foreach (var filesEntry in filesEntries)
             {
-                filesEntry.Extract(basePath, ExtractExistingFileAction.OverwriteSilently);
+                ExtractEntryWithinFolder(filesEntry, basePath);
             }
         }
 
@@ -93,7 +94,7 @@ namespace BraviDor.Data
 
                 foreach (var layerEntry in layerEntries)
                 {
-                    layerEntry.Extract(basePath, ExtractExistingFileAction.OverwriteSilently);
+                    ExtractEntryWithinFolder(layerEntry, basePath);
                     progress.CurrentCount += layerEntry.UncompressedSize;
                     var relativePath = layerEntry.FileName.Remove(0, 7);
                     progress.Report("Extracting Layer " + Path.GetFileNameWithoutExtension(relativePath), false);
@@ -149,7 +150,7 @@ namespace BraviDor.Data
                         RemovePackageFromEnvironment(importedGuid);
                     }
 
-                    packageEntry.Extract(basePath, ExtractExistingFileAction.OverwriteSilently);
+                    ExtractEntryWithinFolder(packageEntry, basePath);
 
                     if (importedGuid != Guid.Empty)
                     {
@@ -190,7 +191,7 @@ namespace BraviDor.Data
                 {
                     cancellationToken.ThrowIfCancellationRequested();
 
-                    filesEntry.Extract(basePath, ExtractExistingFileAction.OverwriteSilently);
+                    ExtractEntryWithinFolder(filesEntry, basePath);
                     progress.CurrentCount += filesEntry.UncompressedSize;
                     progress.Report(false);
                 }
@@ -201,7 +202,7 @@ namespace BraviDor.Data
                 {
                     cancellationToken.ThrowIfCancellationRequested();
 
-                    var resultPath = Path.Combine(mediaRootDirectory, entry.FileName);
+                    var resultPath = Path.Combine(mediaRootDirectory, ZipExtensions.ToShareEntryName(entry.FileName));
                     if (!IsPathInsideDirectory(resultPath, mediaRootDirectory))
                         continue;
                     CreateDirectoryForMediaImport(resultPath);

@@ -181,10 +181,10 @@ namespace BraviDor.Data
                                 break;
                         }
 
-                        var fileNameWithoutExt = Path.GetFileNameWithoutExtension(fileName);
+                        var fileNameWithoutExt = elementName == "ImportedFolder" ? fileName : Path.GetFileNameWithoutExtension(fileName);
                         // Stored files are named "<name without extension>.<item Id><extension>".
                         // For example, setup.msi with Id a1 is stored as setup.a1.msi. An
-                        // ImportedFolder is always stored as a .zip.
+                        // ImportedFolder keeps its whole name and is always stored as a .zip.
                         var sourcedir =
                             $"{AMFileShare}\\{Environment.Id}\\config\\packages\\{sourcePackageGuid}\\Files\\{fileNameWithoutExt}.{id.Value}{fileExt}";
 

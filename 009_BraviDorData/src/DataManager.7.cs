@@ -334,9 +334,8 @@ namespace BraviDor.Data
                         var fileName = Path.GetFileName(path);
                         var code = fileName.Split('.')[0];
                         var extension = fileName.Substring(fileName.LastIndexOf('.')+1);
-                        // For example, "report.txt.<guid>" becomes "report.<guid>.txt". The
-                        // segment count is taken on the full path.
-                        if (path.Split('.').Count() >= 3 && Guid.TryParse(extension, out var tryparse))
+                        // For example, "report.txt.<guid>" becomes "report.<guid>.txt".
+                        if (fileName.Split('.').Count() >= 3 && Guid.TryParse(extension, out var tryparse))
                         {
                             var pathB = Path.GetDirectoryName(path) + "\\"+CorrectFileName(Path.GetFileName(path));
                             // Locked files are skipped and keep their name. The run still succeeds
@@ -451,7 +450,7 @@ namespace BraviDor.Data
                             var code = fileName.Split('.')[0];
                             var extension = fileName.Substring(fileName.LastIndexOf('.') + 1);
                             var newPath = "";
-                            if (file.Split('.').Count() >= 3 && Guid.TryParse(extension, out test))
+                            if (fileName.Split('.').Count() >= 3 && Guid.TryParse(extension, out test))
                             {
                                 newPath = path + "\\" + CorrectFileName(Path.GetFileName(file));
                             }
@@ -459,7 +458,7 @@ namespace BraviDor.Data
                             {
                                 newPath = path + "\\" + CorrectFileName(Path.GetFileName(file));
                             }
-                            else if (Guid.TryParse(extension, out test) && file.Split('.').Count() == 2)
+                            else if (Guid.TryParse(extension, out test) && fileName.Split('.').Count() == 2)
                             {
                                 newPath = path + "\\" + Path.GetFileName(file);
                             }

@@ -27,7 +27,7 @@ namespace BraviDor.Data.Extensions
             var root = Path.GetFullPath(destination).TrimEnd(Path.DirectorySeparatorChar) + Path.DirectorySeparatorChar;
             // Entries whose names hold ".." or rooted paths resolve outside root and are skipped
             // without an error.
-            var path = Path.GetFullPath(Path.Combine(destination, entry.FullName));
+            var path = Path.GetFullPath(Path.Combine(destination, ToShareEntryName(entry.FullName)));
             if (!path.StartsWith(root, StringComparison.OrdinalIgnoreCase))
                 return;
 
@@ -53,6 +53,18 @@ namespace BraviDor.Data.Extensions
             // raised.
             if (File.Exists(path) == false)
                 entry.ExtractToFile(path, false);
+        }
+
+        /// <summary>
+        /// Archives name the share's folders "Packages/", "Layers/", "Files/", "Media/"...; the
+        /// share keeps them in lower case, which a case-sensitive file system tells apart. Gives
+        /// the entry name with its top folder in lower case.
+        /// </summary>
+        /// <param name="entryName"></param>
+        public static string ToShareEntryName(string entryName)
+        {
+            int topFolderEnd = entryName.IndexOf('/');
+            return topFolderEnd > 0 ? entryName.Substring(0, topFolderEnd).ToLowerInvariant() + entryName.Substring(topFolderEnd) : entryName;
         }
 
         /// <summary>

@@ -126,6 +126,43 @@ namespace Net48Tests.Data
             var importer = new DataManager(target.Root, target.EnvId);
             var refusal = Assert.Throws<InvalidOperationException>(() => importer.ImportCollection(zipPath, source.CollectionId, Guid.Empty, null, null, null));
             Assert.Equal(LicenseManager.NoValidLicenseMessage, refusal.Message);
+
+            // The System.IO.Compression forms extract into the share's lower-case folders too.
+            target = new TestShare();
+            target.Write($"config/packagecategories/{source.PackageCategoryId}.xml", $"<PackageCategory><Id>{source.PackageCategoryId}</Id><Name>Office</Name></PackageCategory>");
+            importer = new DataManager(target.Root, target.EnvId);
+            importer.ImportPackageAsyncMS(zipPath, null, source.PackageId.ToString(), "", new AMProgress(), CancellationToken.None, false).GetAwaiter().GetResult();
+            var packages = new DataReader(target.Root, target.EnvId).Environment.Packages;
+            Assert.Equal(("Word", "Excel"), (packages.Single(p => p.Id == source.PackageId).Name, packages.Single(p => p.Id == source.OtherPackageId).Name));
+            Assert.False(Directory.Exists($"{target.Config}/Packages"));
+
+            target = new TestShare();
+            importer = new DataManager(target.Root, target.EnvId);
+            refusal = Assert.Throws<InvalidOperationException>(() => importer.ImportLayersMS(zipPath, null, null, null, false));
+            Assert.Equal(LicenseManager.NoValidLicenseMessage, refusal.Message);
+            target = new TestShare();
+            target.Write($"config/eventmaps/{source.EventMapId}/EventMap.xml", $"<EventMap><Id>{source.EventMapId}</Id><Name>Servers</Name></EventMap>");
+            importer = new DataManager(target.Root, target.EnvId);
+            refusal = Assert.Throws<InvalidOperationException>(() => importer.ImportCollectionMS(zipPath, source.CollectionId, Guid.Empty, null, null, null));
+            Assert.Equal(LicenseManager.NoValidLicenseMessage, refusal.Message);
+        }
+
+        [Fact]
+        public void RemoteExportImportsEveryCollectionLayerAndPackage()
+        {
+            var source = new TestShare();
+            var exporter = new DataManager(source.Root, source.EnvId);
+            var zipPath = Path.Combine(NewFolder(), "servers.zip");
+            exporter.ExportData(exporter.Environment.Collections.Single(c => c.Id == source.CollectionId), zipPath, CancellationToken.None, false, new AMProgress());
+
+            var target = new TestShare();
+            new DataManager(target.Root, target.EnvId).ImportRemoteExport(zipPath, new AMProgress(), CancellationToken.None).GetAwaiter().GetResult();
+
+            var env = new DataReader(target.Root, target.EnvId).Environment;
+            Assert.Contains(env.Collections, c => c.Id == source.CollectionId);
+            Assert.Contains(env.Layers, l => l.Id == source.LayerId);
+            Assert.Contains(env.Packages, p => p.Id == source.PackageId);
+            Assert.Contains(env.Packages, p => p.Id == source.OtherPackageId);
         }
 
         [Fact]
@@ -271,6 +308,30 @@ namespace Net48Tests.Data
             manager.CheckFilesStructure();
             Assert.Equal("exe", File.ReadAllText($"{share.Config}/packages/{share.PackageId}/Files/tool.{oldId}.exe"));
             Assert.False(File.Exists($"{share.Config}/files/tool.exe.{oldId}"));
+
+            var folderId = Guid.NewGuid();
+            share.Write($"config/packages/{share.PackageId}/Files/App.Config.{folderId}.zip", "zip");
+            doc = System.Xml.Linq.XDocument.Parse($"<Value><ImportedFolder><Id>{folderId}</Id><Name>App.Config</Name></ImportedFolder></Value>");
+            manager.CopyImportedFilesAndFolders(doc, "ImportedFolder", share.PackageId.ToString(), target.ToString());
+            Assert.Equal("zip", File.ReadAllText($"{share.Config}/packages/{target}/Files/App.Config.{doc.Root.Descendants("Id").Single().Value}.zip"));
+        }
+
+        [Fact]
+        public void FileNamesWithoutExtensionKeepTheirNameOnADottedShare()
+        {
+            var share = new TestShare(".corp.local");
+            var looseId = Guid.NewGuid();
+            var usedId = Guid.NewGuid();
+            share.Write($"config/files/LICENSE.{looseId}", "loose");
+            share.Write($"config/files/LICENSE.{usedId}", "used");
+            share.Write($"config/packages/{share.PackageId}/GlobalVariables.xml", "<Variables>" +
+                TestShare.Variable(Guid.NewGuid(), share.PackageId, "Licence", "BraviDor.Data.Types.ImportedFile", $"<ImportedFile><Id>{usedId}</Id><Name>LICENSE</Name></ImportedFile>") + "</Variables>");
+            var manager = new DataManager(share.Root, share.EnvId);
+
+            manager.CheckFilesStructure();
+
+            Assert.Equal("loose", File.ReadAllText(manager.Environment.GetImportedFilePath(new ImportedFile { Id = looseId, Name = "LICENSE" })));
+            Assert.Equal("used", File.ReadAllText($"{share.Config}/packages/{share.PackageId}/Files/LICENSE.{usedId}"));
         }
     }
 }

@@ -10,7 +10,7 @@ namespace Net48Tests.Data
     /// </summary>
     public class TestShare
     {
-        public readonly string Root = Path.Combine(Path.GetTempPath(), "share-" + Guid.NewGuid().ToString("N"));
+        public readonly string Root;
         public readonly Guid EnvId = Guid.NewGuid();
         public readonly Guid PluginId = Guid.NewGuid(), PackageId = Guid.NewGuid(), OtherPackageId = Guid.NewGuid();
         public readonly Guid LayerId = Guid.NewGuid(), CollectionId = Guid.NewGuid(), ChildCollectionId = Guid.NewGuid();
@@ -24,8 +24,9 @@ namespace Net48Tests.Data
         public string Env => $"{Root}/{EnvId}";
         public string Config => $"{Env}/config";
 
-        public TestShare()
+        public TestShare(string rootSuffix = "")
         {
+            Root = Path.Combine(Path.GetTempPath(), "share-" + Guid.NewGuid().ToString("N") + rootSuffix);
             using (var key = Microsoft.Win32.Registry.LocalMachine.CreateSubKey(BraviDor.Data.Registry.KeyPath))
             {
                 key.SetValue(BraviDor.Data.Registry.CentralPathValueName, Root);
