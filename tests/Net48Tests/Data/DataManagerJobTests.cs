@@ -109,13 +109,19 @@ namespace Net48Tests.Data
             Assert.ThrowsAny<Exception>(() => manager.ImportPackage(zipPath, null, share.PackageId.ToString(), ""));
         }
 
-        [Fact]
-        public void ExportedCollectionImportsUpToTheLicenceCheck()
+        private static (TestShare source, DataManager exporter, string zipPath) ExportedCollection()
         {
             var source = new TestShare();
             var exporter = new DataManager(source.Root, source.EnvId);
             var zipPath = Path.Combine(NewFolder(), "servers.zip");
             exporter.ExportData(exporter.Environment.Collections.Single(c => c.Id == source.CollectionId), zipPath, CancellationToken.None, false, new AMProgress());
+            return (source, exporter, zipPath);
+        }
+
+        [Fact]
+        public void ExportedCollectionImportsUpToTheLicenceCheck()
+        {
+            var (source, exporter, zipPath) = ExportedCollection();
 
             var manifest = exporter.ReadImportManifest(zipPath);
             Assert.Contains(manifest.Collections, c => c.Id == source.CollectionId);
@@ -150,10 +156,7 @@ namespace Net48Tests.Data
         [Fact]
         public void RemoteExportImportsEveryCollectionLayerAndPackage()
         {
-            var source = new TestShare();
-            var exporter = new DataManager(source.Root, source.EnvId);
-            var zipPath = Path.Combine(NewFolder(), "servers.zip");
-            exporter.ExportData(exporter.Environment.Collections.Single(c => c.Id == source.CollectionId), zipPath, CancellationToken.None, false, new AMProgress());
+            var (source, _, zipPath) = ExportedCollection();
 
             var target = new TestShare();
             new DataManager(target.Root, target.EnvId).ImportRemoteExport(zipPath, new AMProgress(), CancellationToken.None).GetAwaiter().GetResult();
