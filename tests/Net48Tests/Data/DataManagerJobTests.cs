@@ -4,6 +4,7 @@ using System.IO;
 using System.IO.Compression;
 using System.Linq;
 using System.Threading;
+using System.Threading.Tasks;
 using BraviDor.Data;
 using BraviDor.Data.Auditing;
 using BraviDor.Data.Exceptions;
@@ -119,7 +120,7 @@ namespace Net48Tests.Data
         }
 
         [Fact]
-        public void ExportedCollectionImportsUpToTheLicenceCheck()
+        public async Task ExportedCollectionImportsUpToTheLicenceCheck()
         {
             var (source, exporter, zipPath) = ExportedCollection();
 
@@ -137,7 +138,7 @@ namespace Net48Tests.Data
             target = new TestShare();
             target.Write($"config/packagecategories/{source.PackageCategoryId}.xml", $"<PackageCategory><Id>{source.PackageCategoryId}</Id><Name>Office</Name></PackageCategory>");
             importer = new DataManager(target.Root, target.EnvId);
-            importer.ImportPackageAsyncMS(zipPath, null, source.PackageId.ToString(), "", new AMProgress(), CancellationToken.None, false).GetAwaiter().GetResult();
+            await importer.ImportPackageAsyncMS(zipPath, null, source.PackageId.ToString(), "", new AMProgress(), CancellationToken.None, false);
             var packages = new DataReader(target.Root, target.EnvId).Environment.Packages;
             Assert.Equal(("Word", "Excel"), (packages.Single(p => p.Id == source.PackageId).Name, packages.Single(p => p.Id == source.OtherPackageId).Name));
             Assert.False(Directory.Exists($"{target.Config}/Packages"));
@@ -154,12 +155,12 @@ namespace Net48Tests.Data
         }
 
         [Fact]
-        public void RemoteExportImportsEveryCollectionLayerAndPackage()
+        public async Task RemoteExportImportsEveryCollectionLayerAndPackage()
         {
             var (source, _, zipPath) = ExportedCollection();
 
             var target = new TestShare();
-            new DataManager(target.Root, target.EnvId).ImportRemoteExport(zipPath, new AMProgress(), CancellationToken.None).GetAwaiter().GetResult();
+            await new DataManager(target.Root, target.EnvId).ImportRemoteExport(zipPath, new AMProgress(), CancellationToken.None);
 
             var env = new DataReader(target.Root, target.EnvId).Environment;
             Assert.Contains(env.Collections, c => c.Id == source.CollectionId);
