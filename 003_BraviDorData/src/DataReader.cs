@@ -105,7 +105,7 @@ namespace BraviDor.Data
         private List<ActionItemVariable> ReadActionItemVariables(Component component, ActionItemTemplate template, ActionItem actionItem, XElement variablesElement)
         {
             var fields = new List<ActionItemVariable>();
-            if (variablesElement != null)
+            if (variablesElement != null && template != null)
             {
                 foreach (var field in template.Fields)
                 {

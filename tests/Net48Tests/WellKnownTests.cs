@@ -29,5 +29,13 @@ namespace Net48Tests
             Assert.Equal(Guid.Parse("4f0ecc97-ed4b-42bb-8582-4950fde8af2a"), sccm.SccmPackageIdField.Id);
             Assert.Equal("SCCM Program Name", sccm.SccmProgramNameField.Name);
         }
+
+        [Fact]
+        public void EveryFilterHasItsOwnId()
+        {
+            var filters = typeof(AM.Data.WellKnown.Entities.Filters).GetProperties()
+                .Select(p => ((AM.Data.WellKnown.Interfaces.IWellKnownEntity)p.GetValue(WellKnown.Filters)).Id).ToList();
+            Assert.Equal(filters.Count, filters.Distinct().Count());
+        }
     }
 }

@@ -60,7 +60,7 @@ namespace AM.Data.WellKnown.Entities
             EventFilter = new Entity(Guid.Parse("dd2a7311-2e52-441a-a32e-de69fd45f6d3"), "Event");
             RegKeyExistFilter = new Entity(Guid.Parse("e462fb76-c4a8-4628-8f05-94e5d56fe27a"), "RegKeyExist");
             OsLangFilter = new Entity(Guid.Parse("eb0e4fb3-5f05-4afc-93f7-9a0ca08fdc11"), "OSLang");
-            OsNameFilter = new Entity(Guid.Parse("eb0e4fb3-5f05-4afc-93f7-9a0ca08fdc11"), "OSName");
+            OsNameFilter = new Entity(Guid.Parse("ec39cb15-d084-4725-a96f-d43087a7d599"), "OSName");
             OuFilter = new Entity(Guid.Parse("eeca9f7d-31cd-4024-8804-958f3bbea39a"), "OU");
             RegValExistFilter = new Entity(Guid.Parse("f4d9f919-9bfe-47c9-b845-dada08b3fec0"), "RegValExist");
             ComputerDomainFilter = new Entity(Guid.Parse("f9462cd0-bb26-4d24-8079-5bc522bbd917"), "ComputerDomain");

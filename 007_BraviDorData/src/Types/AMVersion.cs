@@ -70,11 +70,11 @@ namespace BraviDor.Data.Types
 
         public static bool operator ==(AMVersion x, AMVersion y)
         {
-            // Any null operand makes == false, even null == null, and makes != true. Both
-            // operators compare the prefix with case-sensitive Equals.
+            // A null operand equals only null. Both operators compare the prefix with
+            // case-sensitive Equals.
             if (ReferenceEquals(x, null) || ReferenceEquals(y, null))
             {
-                return false;
+                return ReferenceEquals(x, y);
             }
             return x.VersionNumber == y.VersionNumber && x.EnvironmentPrefix.Equals(y.EnvironmentPrefix);
         }
@@ -83,7 +83,7 @@ namespace BraviDor.Data.Types
         {
             if (ReferenceEquals(x, null) || ReferenceEquals(y, null))
             {
-                return true;
+                return !ReferenceEquals(x, y);
             }
             return !(x.VersionNumber == y.VersionNumber && x.EnvironmentPrefix.Equals(y.EnvironmentPrefix));
         }

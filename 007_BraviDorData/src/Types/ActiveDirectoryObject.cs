@@ -31,10 +31,20 @@ namespace BraviDor.Data.Types
             {
                 if (Path.StartsWith("LDAP://", StringComparison.OrdinalIgnoreCase))
                 {
-                    // The first CN= must be followed by a comma, because the name ends at the next
-                    // comma after it.
+                    // The name ends at the next comma after the first CN=, or at the end of the
+                    // path. A path with no CN= is returned unchanged.
                     int pos = Path.IndexOf("CN=", StringComparison.OrdinalIgnoreCase);
+                    if (pos < 0)
+                    {
+                        return Path;
+                    }
+
                     int posUntil = Path.IndexOf(",", pos, StringComparison.Ordinal);
+                    if (posUntil < 0)
+                    {
+                        posUntil = Path.Length;
+                    }
+
                     string name = Path.Substring(pos, posUntil - pos).Replace("CN=", "");
                     string[] parts = Path.Split(',');
                     string domain = "";

@@ -95,10 +95,12 @@ namespace BraviDor.Data.Types
 
         private string GetDefaultAuthor()
         {
-            WindowsIdentity currentUser = WindowsIdentity.GetCurrent();
-            if (currentUser != null)
+            using (WindowsIdentity currentUser = WindowsIdentity.GetCurrent())
             {
-                return currentUser.Name;
+                if (currentUser != null)
+                {
+                    return currentUser.Name;
+                }
             }
 
             return Environment.UserName;

@@ -125,8 +125,10 @@ namespace BraviDor.Data.Types
             var s = new XmlSerializer(typeof(string));
             
             // Moves past the Table element's own start tag to reach Items. The two ReadEndElement
-            // calls at the end close Items and then the Table element.
+            // calls at the end close Items, unless it was written empty, and then the Table element.
             reader.Read();
+            reader.MoveToContent();
+            var itemsAreEmpty = reader.IsEmptyElement;
             
             reader.ReadStartElement(ItemsTag);
             
@@ -153,7 +155,10 @@ namespace BraviDor.Data.Types
                 reader.MoveToContent();
             }
             
-            reader.ReadEndElement();
+            if (!itemsAreEmpty)
+            {
+                reader.ReadEndElement();
+            }
             
             reader.ReadEndElement();
         }

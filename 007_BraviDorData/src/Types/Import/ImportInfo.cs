@@ -2,6 +2,7 @@
  * Summarizes an import: its collections, layers, packages and collection-package links, plus flags
  * computed from the package list on every read.
  */
+using System;
 using System.Collections.Generic;
 using System.Linq;
 
@@ -42,7 +43,7 @@ namespace BraviDor.Data.Types.Import
             get
             {
                 return this.Packages.Any()
-                       && this.Packages.Any(pack => pack.MediaId != null);
+                       && this.Packages.Any(pack => pack.MediaId != Guid.Empty);
             }
         }
 
