@@ -128,7 +128,7 @@ namespace BraviDor.Serialization
             {
                 var signature = reader.ReadBytes(_signatureLength);
                 var vector = reader.ReadBytes(_initializationVectorLength);
-                var bytesToDecrypt = reader.ReadBytes((int)stream.Length - _signatureLength - _initializationVectorLength);
+                var bytesToDecrypt = reader.ReadBytes(Math.Max(0, (int)stream.Length - _signatureLength - _initializationVectorLength));
 
                 if (VerifySignedHash(vector, signature))
                 {
@@ -199,6 +199,7 @@ namespace BraviDor.Serialization
                         }
                     }
 
+                    Array.Resize(ref bytesToDecrypt, startIndex);
                     return bytesToDecrypt;
                 }
             }

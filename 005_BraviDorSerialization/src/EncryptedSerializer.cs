@@ -72,10 +72,10 @@ namespace BraviDor.Serialization
         {
             try
             {
-                var csp = new RSACryptoServiceProvider();
+                using var csp = new RSACryptoServiceProvider();
                 csp.FromXmlString(privateKey);
 
-                AesCryptoServiceProvider aesProvider = new AesCryptoServiceProvider
+                using AesCryptoServiceProvider aesProvider = new AesCryptoServiceProvider
                 {
                     Key = Convert.FromBase64String(_aesKey)
                 };
@@ -87,7 +87,8 @@ namespace BraviDor.Serialization
 
                 using (MemoryStream encryptStream = new MemoryStream())
                 {
-                    using (CryptoStream cryptStream = new CryptoStream(encryptStream, aesProvider.CreateEncryptor(aesProvider.Key, aesProvider.IV), CryptoStreamMode.Write))
+                    using (ICryptoTransform encryptor = aesProvider.CreateEncryptor(aesProvider.Key, aesProvider.IV))
+                    using (CryptoStream cryptStream = new CryptoStream(encryptStream, encryptor, CryptoStreamMode.Write))
                     {
                         cryptStream.Write(bytesToEncrypt, 0, bytesToEncrypt.Length);
                     }

@@ -34,20 +34,22 @@ namespace BraviDor.PowerShellHost
         {
             try
             {
-                PowerShell powerShell = PowerShell.Create();
-                powerShell.Runspace = _runspace;
-                powerShell.Commands = command;
-                var psObjects = powerShell.Invoke().ToList();
-                StringBuilder stringBuilder = new StringBuilder();
-                foreach (ErrorRecord errorRecord in powerShell.Streams.Error)
+                using (PowerShell powerShell = PowerShell.Create())
                 {
-                    stringBuilder.AppendLine(errorRecord.ToString());
+                    powerShell.Runspace = _runspace;
+                    powerShell.Commands = command;
+                    var psObjects = powerShell.Invoke().ToList();
+                    StringBuilder stringBuilder = new StringBuilder();
+                    foreach (ErrorRecord errorRecord in powerShell.Streams.Error)
+                    {
+                        stringBuilder.AppendLine(errorRecord.ToString());
+                    }
+                    if (stringBuilder.Length > 0)
+                    {
+                        throw new Exception(stringBuilder.ToString());
+                    }
+                    return psObjects;
                 }
-                if (stringBuilder.Length > 0)
-                {
-                    throw new Exception(stringBuilder.ToString());
-                }
-                return psObjects;
             }
             catch (ActionPreferenceStopException eception)
             {
