@@ -44,10 +44,11 @@ namespace AM.Utilities
 
                     // check if our Hashtable contains the settings; if not, read it straight from the XML file
                     settings = dllSettings[configFilePath] as NameValueCollection;
-                    // Only a missing cache entry triggers parsing. A ConfigurationException from
-                    // ReadXML is not caught here, so nothing is cached and the next call tries
+                    // A missing or empty cache entry triggers parsing, so the empty collection stored
+                    // while the file was absent is replaced once it exists. A ConfigurationException
+                    // from ReadXML is not caught here, so nothing is cached and the next call tries
                     // again.
-                    if (settings == null)
+                    if (settings == null || settings.Count == 0)
                     {
                         ReadXML(configFilePath, out settings);
                         dllSettings[configFilePath] = settings;

@@ -19,7 +19,7 @@ namespace AM.Utilities
         /// Returns a user DirectoryObject for the given account name.
         /// </summary>
         /// <param name="userAccount">The user account name</param>
-        /// <returns>The DirectoryObject of the user</returns>
+        /// <returns>The DirectoryObject of the user, or null when no account has that name</returns>
         public DirectoryObject GetUserObjectFromAccountName(string userAccount)
         {
             string userDN = null;
@@ -28,7 +28,7 @@ namespace AM.Utilities
             // The DN must be found before binding, because the binding path's domain part is taken
             // from the DN itself.
             userDN = GetUserDN(userAccount);
-            returnValue = new DirectoryObject(GetObjectFromDN(userDN));
+            returnValue = userDN == null ? null : new DirectoryObject(GetObjectFromDN(userDN));
 
             return returnValue;
         }
@@ -38,14 +38,14 @@ namespace AM.Utilities
         /// </summary>
         /// <param name="computerAccount">The computer account. Forms: MyComputer</param>
         /// <param name="computerDomain">The domain</param>
-        /// <returns>The DirectoryObject of the computer</returns>
+        /// <returns>The DirectoryObject of the computer, or null when no account has that name</returns>
         public DirectoryObject GetComputerObject(string computerAccount, string computerDomain)
         {
             string userDN = null;
             DirectoryObject returnValue;
 
             userDN = GetComputerDN(computerAccount, computerDomain);
-            returnValue = new DirectoryObject(GetObjectFromDN(userDN));
+            returnValue = userDN == null ? null : new DirectoryObject(GetObjectFromDN(userDN));
 
             return returnValue;
         }
@@ -78,11 +78,11 @@ namespace AM.Utilities
             ResultPropertyValueCollection values;
             // The search root is the current user's domain. The domain part of a DOMAIN\name input
             // is dropped in the filter, so the name is always looked for here.
-            DirectoryEntry dirEntry = new DirectoryEntry("LDAP://" + Environment.UserDomainName);
+            using DirectoryEntry dirEntry = new DirectoryEntry("LDAP://" + Environment.UserDomainName);
             var filter = GetUserSearchFilter(userAccount);
             // Only distinguishedName is requested, so each result carries just the one value read
             // below.
-            DirectorySearcher dirSearcher = new DirectorySearcher(dirEntry, filter, new string[] { "distinguishedName" });
+            using DirectorySearcher dirSearcher = new DirectorySearcher(dirEntry, filter, new string[] { "distinguishedName" });
 
             // FindOne returns the first match or null. With no match the method returns null.
             SearchResult searchResult = dirSearcher.FindOne();
@@ -106,12 +106,12 @@ namespace AM.Utilities
         {
             String returnValue = null;
             ResultPropertyValueCollection values;
-            DirectoryEntry dirEntry = new DirectoryEntry("LDAP://" + computerDomain);
+            using DirectoryEntry dirEntry = new DirectoryEntry("LDAP://" + computerDomain);
             // Computer accounts are searched by their sAMAccountName with a trailing $. For
             // example, "PC1" becomes "(samAccountName=PC1$)". The $ is added after escaping and
             // needs none.
             String filter = "(samAccountName=" + EscapeFilterValue(computerAccount) + "$)";
-            DirectorySearcher dirSearcher = new DirectorySearcher(dirEntry, filter, new string[] { "distinguishedName" });
+            using DirectorySearcher dirSearcher = new DirectorySearcher(dirEntry, filter, new string[] { "distinguishedName" });
 
             SearchResult searchResult = dirSearcher.FindOne();
             if (searchResult != null)

@@ -161,7 +161,7 @@ namespace AM.Utilities
 
                     // Mono's directory client takes only the LDAP scheme: there a global catalog path is
                     // read over LDAP from port 3268 of the same server.
-                    DirectoryEntry deADSI = new DirectoryEntry(Type.GetType("Mono.Runtime") == null ? _adsPath
+                    using DirectoryEntry deADSI = new DirectoryEntry(Type.GetType("Mono.Runtime") == null ? _adsPath
                         : Regex.Replace(_adsPath, "^gc://([^/]*)", "LDAP://$1:3268", RegexOptions.IgnoreCase));
                     PropertyValueCollection pvc = deADSI.Properties["SamAccountName"];
                     if (pvc != null && pvc.Count > 0)

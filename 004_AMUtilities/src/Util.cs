@@ -207,9 +207,8 @@ namespace AM.Utilities
                     }
 
                     Log.Verbose("DomainPath: {0}", DomainPath);
-                    DirectoryEntry dse;
                     // Mono's directory client reads the root DSE from the empty DN, not from "rootDSE".
-                    dse = new DirectoryEntry("LDAP://" + DomainPath + (Type.GetType("Mono.Runtime") == null ? "/rootDSE" : "/"));
+                    using DirectoryEntry dse = new DirectoryEntry("LDAP://" + DomainPath + (Type.GetType("Mono.Runtime") == null ? "/rootDSE" : "/"));
                     if (dse.Properties.Contains("defaultNamingContext"))
                     {
                         defaultNamingcontext =
@@ -217,10 +216,10 @@ namespace AM.Utilities
                         string dnPath = "LDAP://" + DomainPath + "/CN=Partitions," +
                             dse.Properties["configurationNamingContext"].Value.ToString();
 
-                        DirectoryEntry de = new DirectoryEntry(dnPath);
+                        using DirectoryEntry de = new DirectoryEntry(dnPath);
                         foreach (DirectoryEntry child in de.Children)
                         {
-                            DirectoryEntry tmpDe = child;
+                            using DirectoryEntry tmpDe = child;
                             if (tmpDe.Properties.Contains("nETBIOSName") &&
                                   (tmpDe.Properties["nETBIOSName"].Value != null))
                             {
@@ -349,7 +348,7 @@ namespace AM.Utilities
             try
             {
                 Log.Verbose("Connecting to {0} with ipv4", port);
-                Socket ipv4Socket = new Socket(AddressFamily.InterNetwork, SocketType.Stream, ProtocolType.Tcp);
+                using Socket ipv4Socket = new Socket(AddressFamily.InterNetwork, SocketType.Stream, ProtocolType.Tcp);
                 ipv4Socket.Connect(hostName, port);
 
                 if (ipv4Socket.Connected)
@@ -377,7 +376,7 @@ namespace AM.Utilities
                 try
                 {
                     Log.Verbose("connecting with ipv6");
-                    Socket ipv6Socket = new Socket(AddressFamily.InterNetworkV6, SocketType.Stream,
+                    using Socket ipv6Socket = new Socket(AddressFamily.InterNetworkV6, SocketType.Stream,
                                              ProtocolType.Tcp);
                     ipv6Socket.Connect(hostName, port);
 
@@ -599,13 +598,14 @@ namespace AM.Utilities
             samAccountName = UserPrincipalName.Substring(0, index);
             string domain = UserPrincipalName.Substring(index + 1);
 
-            DirectorySearcher directorySearcher = new DirectorySearcher();
+            using DirectorySearcher directorySearcher = new DirectorySearcher();
             SearchResult searchResult = null;
 
             try
             {
                 directorySearcher.Filter = string.Format("(&(objectClass=user)(userPrincipalName={0}))", EscapeLdapFilterValue(UserPrincipalName));
-                directorySearcher.SearchRoot = new DirectoryEntry(GetLDAPPath(domain));
+                using DirectoryEntry searchRoot = new DirectoryEntry(GetLDAPPath(domain));
+                directorySearcher.SearchRoot = searchRoot;
                 directorySearcher.PropertiesToLoad.Add("sAMAccountName");
                 searchResult = directorySearcher.FindOne();
 
@@ -1181,6 +1181,12 @@ namespace AM.Utilities
                 _countryList = new List<string>();
                 foreach (var culture in CultureInfo.GetCultures(CultureTypes.SpecificCultures | CultureTypes.InstalledWin32Cultures))
                 {
+                    // Neutral cultures and the invariant culture have no region.
+                    if (culture.IsNeutralCulture || culture.LCID == CultureInfo.InvariantCulture.LCID)
+                    {
+                        continue;
+                    }
+
                     var thisRegion = new RegionInfo(culture.LCID);
                     if (!regionMap.ContainsKey(thisRegion.EnglishName))
                     {

@@ -23,6 +23,8 @@ namespace Net48Tests
                 Assert.Equal("jan", query.GetUserObjectFromAccountName(name).GetStringPropertyValue("sAMAccountName"));
             }
             Assert.Equal("PC001$", query.GetComputerObject("PC001", "localhost").GetStringPropertyValue("sAMAccountName"));
+            Assert.Null(query.GetUserObjectFromAccountName("ghost"));
+            Assert.Null(query.GetComputerObject("PC999", "localhost"));
         }
 
         [Fact]
