@@ -505,133 +505,136 @@ namespace BraviDor.Data
             }
 
             // A caller-supplied category turns off category creation in ImportPackages until the
-            // reset further down. An exception before that reset leaves the flag set.
+            // reset at the end, which also runs after an exception.
             _doNotCreatePackageCategory = !string.IsNullOrEmpty(packageCategoryId);
 
-
-
-            if (!_doNotCreatePackageCategory)
+            try
             {
-                ImportInfo importInfo = ReadImportManifest(packageArchivePath);
-
-                // packageIdString must be a valid Guid and the package must be in the manifest,
-                // otherwise this line or the next throws.
-                PackageInfo packageEntry = importInfo.Packages.FirstOrDefault(p => p.Package.Id == new Guid(packageIdString));
-
-                //If this is a new import and the package being imported contains a category that doesn't exist in the target environment, it should create it.
-                if (packageEntry.PackageCategoryInfo.Id != Guid.Empty)
+                if (!_doNotCreatePackageCategory)
                 {
-                    packageCategoryId = packageEntry.PackageCategoryInfo.Id == Guid.Empty ? string.Empty : packageEntry.PackageCategoryInfo.Id.ToString();
-                }
-            }
+                    ImportInfo importInfo = ReadImportManifest(packageArchivePath);
 
-            //Check if this is a new import of if it's an update
-            bool newPackageImport;
-            using (zip)
-            {
-                // An archive containing "Packages" entries goes through the full package import.
-                // Otherwise entries are treated as a bare package folder whose paths begin with
-                // the package id.
-                newPackageImport = zip.Entries.Any(e => e.FileName.StartsWith("Packages"));
+                    // packageIdString must be a valid Guid and the package must be in the manifest,
+                    // otherwise this line or the next throws.
+                    PackageInfo packageEntry = importInfo.Packages.FirstOrDefault(p => p.Package.Id == new Guid(packageIdString));
 
-                if (newPackageImport)
-                {
-                    if (runSync)
+                    //If this is a new import and the package being imported contains a category that doesn't exist in the target environment, it should create it.
+                    if (packageEntry.PackageCategoryInfo.Id != Guid.Empty)
                     {
-                        ImportPackages(zip, null, fileList, progress, cancellationToken, includeMedia);
-                    }
-                    else
-                    {
-                        await Task.Run(() => ImportPackagesAsync(zip, null, fileList, progress, cancellationToken, includeMedia), cancellationToken);
+                        packageCategoryId = packageEntry.PackageCategoryInfo.Id == Guid.Empty ? string.Empty : packageEntry.PackageCategoryInfo.Id.ToString();
                     }
                 }
-                else
+
+                //Check if this is a new import of if it's an update
+                bool newPackageImport;
+                using (zip)
                 {
-                    string packageConfigLocation = $@"{AMFileShare}\{Environment.Id}\config\packages";
-                    string filesConfigLocation = $@"{Registry.GetCentralPath()}\{Environment.Id}\config\files";
+                    // An archive containing "Packages" entries goes through the full package import.
+                    // Otherwise entries are treated as a bare package folder whose paths begin with
+                    // the package id.
+                    newPackageImport = zip.Entries.Any(e => e.FileName.StartsWith("Packages"));
 
-                    if (!Directory.Exists(packageConfigLocation))
-                        Directory.CreateDirectory(packageConfigLocation);
-
-                    //Extract all packages and files in zip file
-                    foreach (Ionic.Zip.ZipEntry entry in zip.Entries)
+                    if (newPackageImport)
                     {
-                        if (entry.FileName.StartsWith(packageIdString))
+                        if (runSync)
                         {
-                            ExtractEntryWithinFolder(entry, packageConfigLocation);
+                            ImportPackages(zip, null, fileList, progress, cancellationToken, includeMedia);
                         }
                         else
                         {
-                            if (entry.FileName != @"contents.xml")
+                            await Task.Run(() => ImportPackagesAsync(zip, null, fileList, progress, cancellationToken, includeMedia), cancellationToken);
+                        }
+                    }
+                    else
+                    {
+                        string packageConfigLocation = $@"{AMFileShare}\{Environment.Id}\config\packages";
+                        string filesConfigLocation = $@"{Registry.GetCentralPath()}\{Environment.Id}\config\files";
+
+                        if (!Directory.Exists(packageConfigLocation))
+                            Directory.CreateDirectory(packageConfigLocation);
+
+                        //Extract all packages and files in zip file
+                        foreach (Ionic.Zip.ZipEntry entry in zip.Entries)
+                        {
+                            if (entry.FileName.StartsWith(packageIdString))
                             {
-                                if (fileList != null && fileList.Any())
+                                ExtractEntryWithinFolder(entry, packageConfigLocation);
+                            }
+                            else
+                            {
+                                if (entry.FileName != @"contents.xml")
                                 {
-                                    //Extract files that no listed name/path within zip excludes
-                                    if (fileList.All(fileId => !entry.FileName.EndsWith(fileId)))
+                                    if (fileList != null && fileList.Any())
+                                    {
+                                        //Extract files that no listed name/path within zip excludes
+                                        if (fileList.All(fileId => !entry.FileName.EndsWith(fileId)))
+                                        {
+                                            ExtractEntryWithinFolder(entry, filesConfigLocation);
+                                        }
+                                    }
+                                    else
                                     {
                                         ExtractEntryWithinFolder(entry, filesConfigLocation);
                                     }
-                                }
-                                else
-                                {
-                                    ExtractEntryWithinFolder(entry, filesConfigLocation);
                                 }
                             }
                         }
                     }
                 }
-            }
 
-            // Package.xml must exist after extraction. An empty packageCategoryId counts as no
-            // target category.
-            string packageFileName = $@"{AMFileShare}\{Environment.Id}\config\packages\{packageIdString}\Package.xml";
-            System.Xml.Linq.XDocument doc = System.Xml.Linq.XDocument.Load(packageFileName);
+                // Package.xml must exist after extraction. An empty packageCategoryId counts as no
+                // target category.
+                string packageFileName = $@"{AMFileShare}\{Environment.Id}\config\packages\{packageIdString}\Package.xml";
+                System.Xml.Linq.XDocument doc = System.Xml.Linq.XDocument.Load(packageFileName);
 
-            System.Xml.Linq.XElement rootElement = doc.Root;
-            System.Xml.Linq.XElement packageCategoryElement = rootElement.Element("PackageCategoryId");
+                System.Xml.Linq.XElement rootElement = doc.Root;
+                System.Xml.Linq.XElement packageCategoryElement = rootElement.Element("PackageCategoryId");
 
-            //If no target category is given, keep the package's own category only when it exists in the environment
-            if (rootElement != null && (string.IsNullOrEmpty(packageCategoryId) || Guid.Parse(packageCategoryId) == Guid.Empty) && packageCategoryElement != null)
-            {
-                Guid pkgcategoryidGuid;
-                if (Guid.TryParse(packageCategoryElement.Value, out pkgcategoryidGuid) && pkgcategoryidGuid != Guid.Empty)
+                //If no target category is given, keep the package's own category only when it exists in the environment
+                if (rootElement != null && (string.IsNullOrEmpty(packageCategoryId) || Guid.Parse(packageCategoryId) == Guid.Empty) && packageCategoryElement != null)
                 {
-                    //Check if package category exists
-                    PackageCategory pkgCategory = Environment.PackageCategories.FirstOrDefault(pcat => pcat.Id == pkgcategoryidGuid);
-                    if (pkgCategory is null)
+                    Guid pkgcategoryidGuid;
+                    if (Guid.TryParse(packageCategoryElement.Value, out pkgcategoryidGuid) && pkgcategoryidGuid != Guid.Empty)
                     {
-                        //Set new package category as root as it doesn't exist
+                        //Check if package category exists
+                        PackageCategory pkgCategory = Environment.PackageCategories.FirstOrDefault(pcat => pcat.Id == pkgcategoryidGuid);
+                        if (pkgCategory is null)
+                        {
+                            //Set new package category as root as it doesn't exist
+                            rootElement.Element("PackageCategoryId").SetValue(packageCategoryId ?? string.Empty);
+                        }
+                    }
+                    else
+                    {
                         rootElement.Element("PackageCategoryId").SetValue(packageCategoryId ?? string.Empty);
                     }
                 }
                 else
                 {
+                    //This overwrites existing category settings and always uses the settings from the target for an existing package. This can't be used when assigning new packages.
                     rootElement.Element("PackageCategoryId").SetValue(packageCategoryId ?? string.Empty);
                 }
+
+                doc.Save(packageFileName);
+
+                System.Xml.Linq.XElement nameElement = rootElement.Element("Name");
+
+                if (!newPackageImport)
+                    AddAuditingRecord(new Guid(packageIdString), nameElement != null ? nameElement.Value : "", "Package", ChangeType.Create, "");
+
+                ReadGlobalVariables();
+
+                ReadPackages();
+
+                progress.Report("Checking package file structure", false);
+                CheckFilesStructure();
             }
-            else
+            finally
             {
-                //This overwrites existing category settings and always uses the settings from the target for an existing package. This can't be used when assigning new packages.
-                rootElement.Element("PackageCategoryId").SetValue(packageCategoryId ?? string.Empty);
+                // Resets the flag, after a failure too, so that later ImportPackages calls create
+                // categories again.
+                _doNotCreatePackageCategory = false;
             }
-
-            doc.Save(packageFileName);
-
-            System.Xml.Linq.XElement nameElement = rootElement.Element("Name");
-
-            // Resets the flag so that later ImportPackages calls create categories again.
-            _doNotCreatePackageCategory = false;
-
-            if (!newPackageImport)
-                AddAuditingRecord(new Guid(packageIdString), nameElement != null ? nameElement.Value : "", "Package", ChangeType.Create, "");
-
-            ReadGlobalVariables();
-
-            ReadPackages();
-
-            progress.Report("Checking package file structure", false);
-            CheckFilesStructure();
-
         }
 
         /// <summary>

@@ -302,12 +302,12 @@ namespace BraviDor.Data
             }
 
             progress.Report("Calculating files to import...");
-            // fileList is still empty at this point, so it adds 0. The package phase counts
-            // entries, while the audit phase later adds one tick per distinct Guid, so the total
-            // only counts the audit phase through the entry term. For example, 10 entries in 2
-            // package folders, 3 files and no media give TotalCount 13 but 15 increments.
+            // The package phase counts entries, and the audit phase later adds one tick per
+            // distinct package Guid, so those Guids are counted here from the entries. For
+            // example, 10 entries in 2 package folders, 3 files and no media give TotalCount 15.
             progress.TotalCount = packages.Count +
-                                  fileList.Count() +
+                                  packages.Select(e => Guid.TryParse(e.FullName.Remove(0, 9).Split('/')[0], out Guid id) ? id : Guid.Empty)
+                                          .Where(id => id != Guid.Empty).Distinct().Count() +
                                   files.Count() +
                                   (
                                       includeMedia
@@ -322,8 +322,7 @@ namespace BraviDor.Data
             ImportedPackagesAndCategories existingPackageData = new ImportedPackagesAndCategories();
             // Category data comes from contents.xml, and reading it throws when that entry is
             // missing. That is why it is read only when there are packages. If the manifest has no
-            // Packages element the package list is null, and the Any() call further down would
-            // then throw.
+            // Packages element the package list is empty.
             if (packages.Count > 0)
             {
                 existingPackageData = ReadImportedPackageCategoriesMS(zip);
@@ -427,96 +426,102 @@ namespace BraviDor.Data
         {
             _doNotCreatePackageCategory = !string.IsNullOrEmpty(packageCategoryId);
 
-            //First check if this is new package import or import to substitute. Only xml file will exist for
-            //existing package. If package files exist, then this is a new package
-            bool newPackageImport;
-            using (ZipArchive zip = ZipFile.OpenRead(packageArchivePath))
+            try
             {
-                newPackageImport = zip.Entries.Any(e => e.FullName.StartsWith("Packages"));
-                if (newPackageImport)
+                //First check if this is new package import or import to substitute. Only xml file will exist for
+                //existing package. If package files exist, then this is a new package
+                bool newPackageImport;
+                using (ZipArchive zip = ZipFile.OpenRead(packageArchivePath))
                 {
-                    if (runSync)
+                    newPackageImport = zip.Entries.Any(e => e.FullName.StartsWith("Packages"));
+                    if (newPackageImport)
                     {
-                        ImportPackagesMS(zip, null, fileList, progress, cancellationToken, includeMedia);
-                    }
-                    else
-                    {
-                        // Task.Run is given an async delegate here, so the awaited task completes
-                        // when the inner import does.
-                        await Task.Run(() => ImportPackagesAsyncMS(zip, null, fileList, progress,
-                                                                   cancellationToken,
-                                                                   includeMedia),
-                                       cancellationToken);
-                    }
-                }
-                else
-                {
-                    string packageDirectoryPath = $@"{AMFileShare}\{Environment.Id}\config\packages";
-                    string fileDestination = $"{Registry.GetCentralPath()}\\{Environment.Id}\\config\\files";
-                    if (!Directory.Exists(packageDirectoryPath))
-                    {
-                        Directory.CreateDirectory(packageDirectoryPath);
-                    }
-                    foreach (ZipArchiveEntry entry in zip.Entries)
-                    {
-                        if (entry.FullName.StartsWith(packageIdString))
+                        if (runSync)
                         {
-                            ExtractEntryWithinDirectory(entry, packageDirectoryPath);
+                            ImportPackagesMS(zip, null, fileList, progress, cancellationToken, includeMedia);
                         }
                         else
                         {
-                            if (entry.FullName != "contents.xml")
+                            // Task.Run is given an async delegate here, so the awaited task completes
+                            // when the inner import does.
+                            await Task.Run(() => ImportPackagesAsyncMS(zip, null, fileList, progress,
+                                                                       cancellationToken,
+                                                                       includeMedia),
+                                           cancellationToken);
+                        }
+                    }
+                    else
+                    {
+                        string packageDirectoryPath = $@"{AMFileShare}\{Environment.Id}\config\packages";
+                        string fileDestination = $"{Registry.GetCentralPath()}\\{Environment.Id}\\config\\files";
+                        if (!Directory.Exists(packageDirectoryPath))
+                        {
+                            Directory.CreateDirectory(packageDirectoryPath);
+                        }
+                        foreach (ZipArchiveEntry entry in zip.Entries)
+                        {
+                            if (entry.FullName.StartsWith(packageIdString))
                             {
-                                if (fileList != null && fileList.Any())
+                                ExtractEntryWithinDirectory(entry, packageDirectoryPath);
+                            }
+                            else
+                            {
+                                if (entry.FullName != "contents.xml")
                                 {
-                                    // An entry is extracted once, when it ends with no list item.
-                                    if (fileList.All(file => !entry.FullName.EndsWith(file)))
+                                    if (fileList != null && fileList.Any())
+                                    {
+                                        // An entry is extracted once, when it ends with no list item.
+                                        if (fileList.All(file => !entry.FullName.EndsWith(file)))
+                                        {
+                                            ExtractEntryWithinDirectory(entry, fileDestination);
+                                        }
+                                    }
+                                    else
                                     {
                                         ExtractEntryWithinDirectory(entry, fileDestination);
                                     }
-                                }
-                                else
-                                {
-                                    ExtractEntryWithinDirectory(entry, fileDestination);
                                 }
                             }
                         }
                     }
                 }
+
+                // Update Package.xml with package category
+                string packageFilePath = $@"{AMFileShare}\{Environment.Id}\config\packages\{packageIdString}\Package.xml";
+                // Package.xml must exist under packageIdString after either branch, otherwise Load
+                // throws.
+                XDocument xDoc = XDocument.Load(packageFilePath);
+                XElement packageElement = xDoc.Root;
+
+                // The category element must already exist in the file. An empty or missing
+                // packageCategoryId writes an empty value.
+                packageElement.Element("PackageCategoryId").SetValue(packageCategoryId ?? string.Empty);
+                xDoc.Save(packageFilePath);
+
+
+                XElement packageIdElement = packageElement.Element("Name");
+
+                // The new-package branch already audits every package through ImportPackagesMS, so
+                // only substitution adds its own record here.
+                if (!newPackageImport)
+                {
+                    //Let machines know that this package has been imported.
+                    AddAuditingRecord(new Guid(packageIdString), packageIdElement?.Value ?? "", "Package",
+                                      ChangeType.Create);
+                }
+
+                ReadGlobalVariables();
+                ReadPackages(); //Get environment after package import
+
+                progress.Report("Checking package file structure");
+                CheckFilesStructure();
             }
-
-            // Update Package.xml with package category
-            string packageFilePath = $@"{AMFileShare}\{Environment.Id}\config\packages\{packageIdString}\Package.xml";
-            // Package.xml must exist under packageIdString after either branch, otherwise Load
-            // throws and _doNotCreatePackageCategory stays set.
-            XDocument xDoc = XDocument.Load(packageFilePath);
-            XElement packageElement = xDoc.Root;
-
-            // The category element must already exist in the file. An empty or missing
-            // packageCategoryId writes an empty value.
-            packageElement.Element("PackageCategoryId").SetValue(packageCategoryId ?? string.Empty);
-            xDoc.Save(packageFilePath);
-
-
-            XElement packageIdElement = packageElement.Element("Name");
-
-            // The flag is reset so later bulk imports assign categories from the manifest again.
-            _doNotCreatePackageCategory = false;
-
-            // The new-package branch already audits every package through ImportPackagesMS, so
-            // only substitution adds its own record here.
-            if (!newPackageImport)
+            finally
             {
-                //Let machines know that this package has been imported.
-                AddAuditingRecord(new Guid(packageIdString), packageIdElement?.Value ?? "", "Package",
-                                  ChangeType.Create);
+                // The flag is reset, after a failure too, so later bulk imports assign categories
+                // from the manifest again.
+                _doNotCreatePackageCategory = false;
             }
-
-            ReadGlobalVariables();
-            ReadPackages(); //Get environment after package import
-
-            progress.Report("Checking package file structure");
-            CheckFilesStructure();
         }
 
 
@@ -582,7 +587,7 @@ namespace BraviDor.Data
                     XElement packagesElement = contentsElement?.Element("Packages");
                     if (packagesElement == null)
                     {
-                        return default;
+                        return new ImportedPackagesAndCategories { PackageInfos = new List<PackageInfo>(), Categories = GetPackageCategoryInfo(contentsElement) };
                     }
                     // This checks for the first Package child only to choose between an empty list
                     // and a parsed one.

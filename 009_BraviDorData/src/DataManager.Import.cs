@@ -58,10 +58,13 @@ namespace BraviDor.Data
                 var packageCategoryInfo = needToImportList[i];
                 // Only environment categories are checked here. Parents queued earlier in this
                 // loop have already been added by then, so a child points at its real parent. A
-                // parent found nowhere is cleared to Guid.Empty and the child becomes a root.
+                // parent that was not queued because its name already exists is found by that
+                // name. A parent found nowhere is cleared to Guid.Empty and the child becomes a root.
                 if (packageCategoryInfo.ParentId != Guid.Empty)
                 {
-                    var parent = Environment.PackageCategories.FirstOrDefault(pc => pc.Id == packageCategoryInfo.ParentId);
+                    var parentName = categories.FirstOrDefault(pc => pc.Id == packageCategoryInfo.ParentId).Name;
+                    var parent = Environment.PackageCategories.FirstOrDefault(pc => pc.Id == packageCategoryInfo.ParentId)
+                                 ?? Environment.PackageCategories.FirstOrDefault(pc => pc.Name == parentName);
                     packageCategoryInfo.ParentId = parent == null ? Guid.Empty : parent.Id;
                 }
                 // If a category with this id is already in the environment, that instance is

@@ -153,6 +153,8 @@ namespace BraviDor.Data
         /// <param name="destination"></param>
         public async Task MoveFilesTask(string source, string destination, Action<ProgressInfo> handler, CancellationToken cancellationToken)
         {
+            // Only a destination that this call creates is removed after a cancel or an error.
+            var destinationExisted = Directory.Exists(destination);
             try
             {
                 if (Directory.Exists(source))
@@ -177,11 +179,13 @@ namespace BraviDor.Data
             }
             catch(OperationCanceledException)                
             {
-                DeleteDirectory(destination);
+                if (!destinationExisted)
+                    DeleteDirectory(destination);
             }
             catch(Exception)
             {
-                DeleteDirectory(destination);
+                if (!destinationExisted)
+                    DeleteDirectory(destination);
                 throw;
             }
         }        
@@ -196,7 +200,7 @@ namespace BraviDor.Data
             // "image.iso.001" drops "001", leaving "image.iso", which gives ".iso". A name without
             // a dot returns an empty string, so the caller does nothing with it.
             var lastPath = source.Split('.').Last();
-            extension =  Path.GetExtension(source.Substring(0, source.Length - lastPath.Length).TrimEnd('.'));           
+            extension =  Path.GetExtension(source.Substring(0, source.Length - lastPath.Length).TrimEnd('.')).ToLower();           
             return extension;
         }
 
@@ -398,11 +402,11 @@ namespace BraviDor.Data
                             if (directoryName != null && !Directory.Exists(directoryName))
                             {
                                 Directory.CreateDirectory(directoryName);
-                                // An entry ending in a backslash names a folder. Once that folder
-                                // has been created, no file is written for it.
-                                if (entry.FileName.EndsWith("\\"))
-                                    continue;
                             }
+                            // An entry ending in a backslash names a folder. Once that folder
+                            // exists, no file is written for it.
+                            if (entry.FileName.EndsWith("\\"))
+                                continue;
                             string path = fileName;                            
                             using (var entryStr = entry.OpenReader())
                             using (var fileStream = File.Create(path))
@@ -467,10 +471,11 @@ namespace BraviDor.Data
                 return;
             string dir = string.Format(@"{0}\{1}\monitoring\Notifications", AMFileShare, this.Environment.Id);
             // The name must match the one built in SaveNotificationToXml: the title cut to 25
-            // characters, then the start time to the millisecond. Otherwise the file is not found.
+            // characters less those a file name cannot hold, then the start time to the
+            // millisecond. Otherwise the file is not found.
             // For example, the title "Deploy" started at 2:03:04.005 PM gives "Deploy_" followed
             // by the stamp from yyyyMMddHHmmssfff and ".xml".
-            string filePath = dir + @"\" + Truncate(notification.Title, 25) + "_" + notification.StartTime.ToString("yyyyMMddHHmmssfff") + ".xml";
+            string filePath = dir + @"\" + string.Concat((Truncate(notification.Title, 25) ?? "").Split(Path.GetInvalidFileNameChars())) + "_" + notification.StartTime.ToString("yyyyMMddHHmmssfff") + ".xml";
             if(!Directory.Exists(dir))
             {
                 Directory.CreateDirectory(dir);
@@ -544,7 +549,7 @@ namespace BraviDor.Data
             }
             // Two notifications with the same truncated title and the same millisecond start time
             // share a file, and the later one overwrites the earlier.
-            string filePath = dir + @"\" + Truncate(notification.Title, 25) + "_" + notification.StartTime.ToString("yyyyMMddHHmmssfff") + ".xml";
+            string filePath = dir + @"\" + string.Concat((Truncate(notification.Title, 25) ?? "").Split(Path.GetInvalidFileNameChars())) + "_" + notification.StartTime.ToString("yyyyMMddHHmmssfff") + ".xml";
             file.Save(filePath);
         }
 
@@ -785,9 +790,9 @@ namespace BraviDor.Data
             foreach (var layer in Environment.Layers.Where(l => l.Packages.FirstOrDefault(p => p.Package != null && p.Package.Id == packageId) != null))
                 AMFileLocker.TryLockConditions(layer);
 
-            if (Environment.Collections.Any(c => c.Packages.Any(p => p.Package.Id == packageId)))
+            if (Environment.Collections.Any(c => c.Packages.Any(p => p.Package != null && p.Package.Id == packageId)))
             {
-                foreach (var collection in Environment.Collections.Where(c => c.Packages.FirstOrDefault(p => p.Package.Id == packageId) != null))
+                foreach (var collection in Environment.Collections.Where(c => c.Packages.FirstOrDefault(p => p.Package != null && p.Package.Id == packageId) != null))
                     AMFileLocker.TryLockConditions(collection);
             }
 

@@ -401,33 +401,24 @@ namespace BraviDor.Data
         {
             foreach (Computer computer in Environment.Computers)
             {
-                OverriddenVariable overriddenVariable = computer.OverriddenVariables.FirstOrDefault(v => v.ParentId == componentId);
-
-                if (overriddenVariable != null)
+                if (computer.OverriddenVariables.RemoveAll(v => v.ParentId == componentId) > 0)
                 {
-                    computer.OverriddenVariables.Remove(overriddenVariable);
                     EditComputer(computer.Id);
                 }
             }
 
             foreach (Collection collection in Environment.Collections)
             {
-                OverriddenVariable overriddenVariable = collection.OverriddenVariables.FirstOrDefault(v => v.ParentId == componentId);
-
-                if (overriddenVariable != null)
+                if (collection.OverriddenVariables.RemoveAll(v => v.ParentId == componentId) > 0)
                 {
-                    collection.OverriddenVariables.Remove(overriddenVariable);
                     EditCollection(collection.Id);
                 }
             }
 
             foreach (Package package in Environment.Packages)
             {
-                OverriddenVariable overriddenVariable = package.OverriddenVariables.FirstOrDefault(v => v.ParentId == componentId);
-
-                if (overriddenVariable != null)
+                if (package.OverriddenVariables.RemoveAll(v => v.ParentId == componentId) > 0)
                 {
-                    package.OverriddenVariables.Remove(overriddenVariable);
                     EditPackage(package.Id);
                 }
             }

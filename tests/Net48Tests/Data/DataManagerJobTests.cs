@@ -143,6 +143,22 @@ namespace Net48Tests.Data
             Assert.Equal(("Word", "Excel"), (packages.Single(p => p.Id == source.PackageId).Name, packages.Single(p => p.Id == source.OtherPackageId).Name));
             Assert.False(Directory.Exists($"{target.Config}/Packages"));
 
+            // A manifest without a Packages element still imports the archive's packages.
+            var paintId = Guid.NewGuid();
+            var barePath = Path.Combine(NewFolder(), "paint.zip");
+            using (var zip = ZipFile.Open(barePath, ZipArchiveMode.Create))
+            {
+                foreach (var (name, text) in new[] { ("contents.xml", "<Contents />"), ($"Packages/{paintId}/Package.xml", $"<Package><Id>{paintId}</Id><Name>Paint</Name><PackageCategoryId /></Package>") })
+                {
+                    using (var writer = new StreamWriter(zip.CreateEntry(name).Open()))
+                    {
+                        writer.Write(text);
+                    }
+                }
+            }
+            await importer.ImportPackageAsyncMS(barePath, null, paintId.ToString(), "", new AMProgress(), CancellationToken.None, false);
+            Assert.Equal("Paint", new DataReader(target.Root, target.EnvId).Environment.Packages.Single(p => p.Id == paintId).Name);
+
             target = new TestShare();
             importer = new DataManager(target.Root, target.EnvId);
             refusal = Assert.Throws<InvalidOperationException>(() => importer.ImportLayersMS(zipPath, null, null, null, false));
@@ -218,6 +234,13 @@ namespace Net48Tests.Data
                 Assert.Equal(new[] { "a.txt", "sub/b.txt" }, RelativeFiles(destination));
                 Assert.Equal("b", File.ReadAllText($"{destination}/sub/b.txt"));
             }
+
+            // A failed copy into a folder that already held files leaves those files.
+            var existing = NewFolder();
+            TestShare.WriteAt($"{existing}/old.txt", "old");
+            var broken = TestShare.WriteAt(Path.Combine(NewFolder(), "broken.zip"), "not an archive");
+            Assert.ThrowsAny<Exception>(() => manager.PerformFileOperationsSynchronously(broken, existing));
+            Assert.Equal("old", File.ReadAllText($"{existing}/old.txt"));
         }
 
         [Fact]
@@ -251,7 +274,7 @@ namespace Net48Tests.Data
         {
             var share = new TestShare();
             var manager = new DataManager(share.Root, share.EnvId);
-            var notification = new NotificationPoshAction { ActionIsFinished = true, Title = "Deploy", StartTime = new DateTime(2024, 5, 6, 7, 8, 9, 10), NotificationStatus = NotificationStatus.Error };
+            var notification = new NotificationPoshAction { ActionIsFinished = true, Title = "Deploy 1/2", StartTime = new DateTime(2024, 5, 6, 7, 8, 9, 10), NotificationStatus = NotificationStatus.Error };
             notification.AddErrorMessage("disk full", "Disk");
             notification.OutputLines.Add(new OutputLineItem("copy") { Status = OutputTaskStatus.Failed });
 
@@ -259,7 +282,7 @@ namespace Net48Tests.Data
             var saved = manager.ReadNotificationFiles().Cast<NotificationPoshAction>().Single();
             manager.EditFileAsRead(notification);
 
-            Assert.Equal(("Deploy", NotificationStatus.Error, false), (saved.Title, saved.NotificationStatus, saved.ItemIsRead));
+            Assert.Equal(("Deploy 1/2", NotificationStatus.Error, false), (saved.Title, saved.NotificationStatus, saved.ItemIsRead));
             Assert.Equal(("Disk", "disk full"), (saved.GetErrorMessages().Single().Key, saved.GetErrorMessages().Single().Value));
             Assert.Equal(("copy", OutputTaskStatus.Failed), (saved.OutputLines.Single().Task, saved.OutputLines.Single().Status));
             Assert.True(manager.ReadNotificationFiles().Single().ItemIsRead);
