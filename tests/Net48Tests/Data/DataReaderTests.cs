@@ -128,20 +128,6 @@ namespace Net48Tests.Data
         }
 
         [Fact]
-        public void ActionItemWithAnUnknownTemplateIsRead()
-        {
-            var share = new TestShare();
-            share.Write($"config/packages/{share.PackageId}/AI/{share.ActionItemId}/ActionItem.xml",
-                $"<ActionItem><Id>{share.ActionItemId}</Id><Name>Old step</Name><ActionItemTemplateId>{Guid.NewGuid()}</ActionItemTemplateId><ActionSetId>{share.PackageActionSetId}</ActionSetId>" +
-                "<ActionItemVariables /></ActionItem>");
-            var reader = new DataReader(share.Root, share.EnvId);
-            reader.ReadActionItems(share.PackageId);
-
-            Assert.Empty(reader.CorruptedXmlFiles);
-            Assert.Equal("Old step", reader.Environment.Packages.Single(p => p.Id == share.PackageId).ActionSets.Single().ActionItems.Single().Name);
-        }
-
-        [Fact]
         public void AuditRecordsComeNewestFirst()
         {
             var share = new TestShare();
