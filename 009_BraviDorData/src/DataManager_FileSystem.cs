@@ -470,12 +470,12 @@ namespace BraviDor.Data
             if (!notification.ActionIsFinished)
                 return;
             string dir = string.Format(@"{0}\{1}\monitoring\Notifications", AMFileShare, this.Environment.Id);
-            // The name must match the one built in SaveNotificationToXml: the title cut to 25
+            // The name is the one SaveNotificationToXml writes: the title cut to 25
             // characters less those a file name cannot hold, then the start time to the
             // millisecond. Otherwise the file is not found.
             // For example, the title "Deploy" started at 2:03:04.005 PM gives "Deploy_" followed
             // by the stamp from yyyyMMddHHmmssfff and ".xml".
-            string filePath = dir + @"\" + string.Concat((Truncate(notification.Title, 25) ?? "").Split(Path.GetInvalidFileNameChars())) + "_" + notification.StartTime.ToString("yyyyMMddHHmmssfff") + ".xml";
+            string filePath = dir + @"\" + GetNotificationFileName(notification);
             if(!Directory.Exists(dir))
             {
                 Directory.CreateDirectory(dir);
@@ -549,7 +549,7 @@ namespace BraviDor.Data
             }
             // Two notifications with the same truncated title and the same millisecond start time
             // share a file, and the later one overwrites the earlier.
-            string filePath = dir + @"\" + string.Concat((Truncate(notification.Title, 25) ?? "").Split(Path.GetInvalidFileNameChars())) + "_" + notification.StartTime.ToString("yyyyMMddHHmmssfff") + ".xml";
+            string filePath = dir + @"\" + GetNotificationFileName(notification);
             file.Save(filePath);
         }
 
@@ -578,6 +578,15 @@ namespace BraviDor.Data
             // any Unicode character, excluding the surrogate blocks, FFFE, and FFFF.
             string re = @"[^\x09\x0A\x0D\x20-\uD7FF\uE000-\uFFFD\uD800-\uDFFF]";
             return Regex.Replace(text, re, string.Empty);
+        }
+
+        /// <summary>
+        /// The file name of a notification, shared by saving it and marking it read: the title
+        /// cut to 25 characters less those a file name cannot hold, then the start time.
+        /// </summary>
+        private static string GetNotificationFileName(INotificationAction notification)
+        {
+            return string.Concat((Truncate(notification.Title, 25) ?? "").Split(Path.GetInvalidFileNameChars())) + "_" + notification.StartTime.ToString("yyyyMMddHHmmssfff") + ".xml";
         }
 
         /// <summary>
