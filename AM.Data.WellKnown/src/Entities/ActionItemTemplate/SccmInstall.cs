@@ -10,7 +10,7 @@ namespace AM.Data.WellKnown.Entities.ActionItemTemplate
         public IWellKnownEntity SccmPackageIdField { get; }
         public IWellKnownEntity SccmProgramNameField { get; }
 
-        public SccmInstall() : base()
+        public SccmInstall()
         {
             Id = Guid.Parse("48958e21-b842-4f9f-a7ba-799243c238cf");
             Name = "SCCM Install";
