@@ -132,8 +132,8 @@ namespace BraviDor.Serialization
 
                 if (VerifySignedHash(vector, signature))
                 {
-                    var deflayedData = DecryptBytes(bytesToDecrypt, vector);
-                    value = DeserializeObject(deflayedData);
+                    var decryptedData = DecryptBytes(bytesToDecrypt, vector);
+                    value = DeserializeObject(decryptedData);
 
                     return value;
                 }
@@ -181,13 +181,13 @@ namespace BraviDor.Serialization
                 using (MemoryStream decryptStream = new MemoryStream(bytesToDecrypt))
                 using (CryptoStream cryptStream = new CryptoStream(decryptStream, transform, CryptoStreamMode.Read))
                 {
-                    int fourthOfTheArray = 16;
+                    int blockSize = 16;
                     int startIndex = 0;
 
                     while (startIndex < bytesToDecrypt.Length)
                     {
                         int leftToRead = bytesToDecrypt.Length - startIndex;
-                        int chunkSize = leftToRead < 16 ? leftToRead : fourthOfTheArray;
+                        int chunkSize = leftToRead < blockSize ? leftToRead : blockSize;
 
                         int resultChunk = cryptStream.Read(bytesToDecrypt, startIndex, chunkSize);
 
