@@ -24,13 +24,13 @@ namespace BraviDor.PowerShellHost
             {
                 psInitialSessionState.ImportPSModule(modules);
             }
-            AMPSHost poshMyHost = new AMPSHost(hostUserInterface, hostName);
-            _runspace = RunspaceFactory.CreateRunspace(poshMyHost, psInitialSessionState);
+            AMPSHost host = new AMPSHost(hostUserInterface, hostName);
+            _runspace = RunspaceFactory.CreateRunspace(host, psInitialSessionState);
             _runspace.Open();
 
         }
 
-        public System.Collections.Generic.List<PSObject> InvokeCommand(PSCommand command)
+        public List<PSObject> InvokeCommand(PSCommand command)
         {
             try
             {
@@ -51,13 +51,13 @@ namespace BraviDor.PowerShellHost
                     return psObjects;
                 }
             }
-            catch (ActionPreferenceStopException eception)
+            catch (ActionPreferenceStopException exception)
             {
-                throw eception.ErrorRecord.Exception.InnerException ?? eception.ErrorRecord.Exception;
+                throw exception.ErrorRecord.Exception.InnerException ?? exception.ErrorRecord.Exception;
             }
         }
 
-        public System.Collections.Generic.List<PSObject> InvokeCommand(string command)
+        public List<PSObject> InvokeCommand(string command)
         {
             PSCommand psCommand = new PSCommand();
             psCommand.AddScript(command);

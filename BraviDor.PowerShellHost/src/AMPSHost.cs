@@ -4,7 +4,7 @@ using System.Management.Automation.Host;
 
 namespace BraviDor.PowerShellHost
 {
-    public class AMPSHost : System.Management.Automation.Host.PSHost
+    public class AMPSHost : PSHost
     {
         private readonly string _amPsHostName = "AMPSHost";
         private readonly Guid _instanceId;

@@ -12,8 +12,7 @@ namespace BraviDor.PowerShellHost.Utilities
             if (psObject.GetType().Name.ToLower().Contains("psobject"))
                 return new List<PSObject> { (PSObject)psObject };
 
-            var objects = ((object[])psObject).Select(o => (PSObject)o);
-            return objects;
+            return ((object[])psObject).Select(o => (PSObject)o);
         }
     }
 }
