@@ -57,14 +57,11 @@ namespace AM.Utilities
         /// <returns>The DirectoryEntry of the object</returns>
         private DirectoryEntry GetObjectFromDN(String DN)
         {
-            DirectoryEntry returnObject = null;
             string userDomain = GetDomainFQDNFromDN(DN);
             // Example: for a DN ending in ",DC=x,DC=y", the path is the LDAP prefix, then "x.y", a
             // slash and the full DN. The bind therefore goes to the domain that holds the object
             // rather than to the caller's default domain.
-            returnObject = new DirectoryEntry("LDAP://" + userDomain + "/" + DN);
-
-            return returnObject;
+            return new DirectoryEntry("LDAP://" + userDomain + "/" + DN);
         }
 
         /// <summary>

@@ -36,7 +36,7 @@ namespace AM.Utilities
 
                     if (retVal==0)
                     {
-                        alvovioPath = (string)lpData.ToString();
+                        alvovioPath = lpData.ToString();
                     }
                     else
                     {
