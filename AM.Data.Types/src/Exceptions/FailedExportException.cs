@@ -15,13 +15,13 @@ namespace BraviDor.Data.Exceptions
         {
         }
 
-        public FailedExportException(string nessage)
-            : base(nessage)
+        public FailedExportException(string message)
+            : base(message)
         {
         }
 
-        public FailedExportException(string nessage, Exception inner)
-            : base(nessage, inner)
+        public FailedExportException(string message, Exception inner)
+            : base(message, inner)
         {
         }
     }

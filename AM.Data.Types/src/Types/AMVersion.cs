@@ -9,7 +9,7 @@ namespace BraviDor.Data.Types
     [Serializable]
     public class AMVersion
     {
-        #region Construtors
+        #region Constructors
 
         public AMVersion()
         {

@@ -9,7 +9,7 @@ namespace BraviDor.Data.Types
     [Serializable]
     public class AMPassword : IDefaultable, ICloneable
     {
-        #region Construtcors
+        #region Constructors
 
         public AMPassword()
         {

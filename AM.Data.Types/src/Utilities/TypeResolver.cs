@@ -13,8 +13,7 @@ namespace BraviDor.Data.Utilities
 
         public static Type GetType(string typeName)
         {
-            var resolvedType = Type.GetType(typeName.StartsWith("BraviDor.Data.Types.") ? typeName + "," + DataTypesAssemblyName : typeName);
-            return resolvedType;
+            return Type.GetType(typeName.StartsWith("BraviDor.Data.Types.") ? typeName + "," + DataTypesAssemblyName : typeName);
         }
     }
 }
