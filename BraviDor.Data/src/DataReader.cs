@@ -966,9 +966,9 @@ namespace BraviDor.Data
 
             try
             {
-                using (TripleDESCryptoServiceProvider damncipher = new TripleDESCryptoServiceProvider())
+                using (TripleDESCryptoServiceProvider provider = new TripleDESCryptoServiceProvider())
                 {
-                    using (ICryptoTransform ct = damncipher.CreateDecryptor(RgbKey, RgbInitVector))
+                    using (ICryptoTransform ct = provider.CreateDecryptor(RgbKey, RgbInitVector))
                     {
                         using (MemoryStream ms = new MemoryStream())
                         {
@@ -1137,12 +1137,12 @@ namespace BraviDor.Data
                 }
                 catch (Exception e)
                 {
-                    var event1 = new CorruptedXml()
+                    var corruptedFile = new CorruptedXml()
                     {
                         Exception = e,
                         Path = eventElementFile
                     };
-                    CorruptedXmlFiles.Add(event1);
+                    CorruptedXmlFiles.Add(corruptedFile);
                 }
             }
 
@@ -1800,13 +1800,13 @@ namespace BraviDor.Data
 
         private AMVersion ReadVersion(XElement versionElement)
         {
-            var versionElement1 = versionElement != null ? versionElement.Element("AMVersion") : null;
+            var amVersionElement = versionElement != null ? versionElement.Element("AMVersion") : null;
 
             var version = new AMVersion();
 
-            if (versionElement1 != null)
+            if (amVersionElement != null)
             {
-                if (versionElement1.Element("VersionNumber") != null)
+                if (amVersionElement.Element("VersionNumber") != null)
                 {
                     version = (AMVersion)DeserializeXElementToObject(versionElement.Elements().FirstOrDefault(), typeof(AMVersion));
                     version.VersionNumberIsCorrectInXml = true;
