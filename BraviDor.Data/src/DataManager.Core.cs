@@ -98,8 +98,8 @@ namespace BraviDor.Data
                 {
                     if (layer.Layer != null)
                     {
-                        XElement element2 = new XElement("CollectionLayer", new object[] { new XElement("LayerId", layer.Layer.Id), new XElement("ProcessOrderNumber", layer.ProcessOrderNumber), new XElement("InstallTarget", new XElement("InstallTargetType", layer.InstallTarget.InstallTargetType)) });
-                        element.Add(element2);
+                        XElement collectionLayerElement = new XElement("CollectionLayer", new object[] { new XElement("LayerId", layer.Layer.Id), new XElement("ProcessOrderNumber", layer.ProcessOrderNumber), new XElement("InstallTarget", new XElement("InstallTargetType", layer.InstallTarget.InstallTargetType)) });
+                        element.Add(collectionLayerElement);
                     }
                 }
             }
@@ -115,9 +115,9 @@ namespace BraviDor.Data
                 {
                     if (package.Package != null)
                     {
-                        XElement element2 = new XElement("CollectionPackage", new object[] { new XElement("PackageId", package.Package.Id), new XElement("OrderNumber", package.OrderNumber), new XElement("InstallTarget", new XElement("InstallTargetType", package.InstallTarget.InstallTargetType)) });
+                        XElement collectionPackageElement = new XElement("CollectionPackage", new object[] { new XElement("PackageId", package.Package.Id), new XElement("OrderNumber", package.OrderNumber), new XElement("InstallTarget", new XElement("InstallTargetType", package.InstallTarget.InstallTargetType)) });
 
-                        element.Add(element2);
+                        element.Add(collectionPackageElement);
                     }
                 }
             }
@@ -656,12 +656,12 @@ namespace BraviDor.Data
                 {
                     using (MemoryStream stream = new MemoryStream())
                     {
-                        using (CryptoStream stream2 = new CryptoStream(stream, transform, CryptoStreamMode.Write))
+                        using (CryptoStream cryptoStream = new CryptoStream(stream, transform, CryptoStreamMode.Write))
                         {
                             byte[] bytes = Encoding.UTF8.GetBytes(plainText);
-                            stream2.Write(rgbSalt, 0, rgbSalt.Length);
-                            stream2.Write(bytes, 0, bytes.Length);
-                            stream2.FlushFinalBlock();
+                            cryptoStream.Write(rgbSalt, 0, rgbSalt.Length);
+                            cryptoStream.Write(bytes, 0, bytes.Length);
+                            cryptoStream.FlushFinalBlock();
 
                             stream.Seek(0L, SeekOrigin.Begin);
                             return Convert.ToBase64String(rgbSalt) + Convert.ToBase64String(stream.ToArray());

@@ -643,24 +643,24 @@ namespace BraviDor.Data
                         XElement collectionElement = collectionsElement?.Element("Collection");
                         XElement layerElement = layersElement?.Element("Layer");
                         XElement packageElement = packagesElement?.Element("Package");
-                        IEnumerable<IdNamePair> list = collectionElement == null
+                        IEnumerable<IdNamePair> collectionPairs = collectionElement == null
                                                            ? new List<IdNamePair>()
                                                            : GetIdNamePair(
                                                                collectionsElement.Elements("Collection"),
                                                                Environment.Collections
                                                                           .Select(c => c.Id.ToString())
                                                                           .ToList());
-                        List<IdNamePair> collections = new List<IdNamePair>(list);
+                        List<IdNamePair> collections = new List<IdNamePair>(collectionPairs);
 
-                        IEnumerable<IdNamePair> list1 = layerElement == null
+                        IEnumerable<IdNamePair> layerPairs = layerElement == null
                                                             ? new List<IdNamePair>()
                                                             : GetIdNamePair(layersElement.Elements("Layer"),
                                                                             Environment.Layers
                                                                                        .Select(l => l.Id.ToString())
                                                                                        .ToList());
-                        List<IdNamePair> layers = new List<IdNamePair>(list1);
+                        List<IdNamePair> layers = new List<IdNamePair>(layerPairs);
 
-                        IEnumerable<PackageInfo> list2 = packageElement == null
+                        IEnumerable<PackageInfo> packageInfos = packageElement == null
                                                              ? (isOnlyPackages == false
                                                                     ? (IEnumerable<PackageInfo>)
                                                                     new List<PackageInfo>()
@@ -669,7 +669,7 @@ namespace BraviDor.Data
                                                                                          contentsElement
                                                                                      }.AsEnumerable()))
                                                              : GetPackageInfo(packagesElement.Elements("Package"));
-                        importInfo = new ImportInfo(collections, layers, new List<PackageInfo>(list2), null);
+                        importInfo = new ImportInfo(collections, layers, new List<PackageInfo>(packageInfos), null);
                     }
                 }
             }

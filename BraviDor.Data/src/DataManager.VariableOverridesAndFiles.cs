@@ -435,13 +435,13 @@ namespace BraviDor.Data
                         if (file.EndsWith(".zip"))
                         {
                             // Zipped folders keep their name in the package Files folder.
-                            string path2 = path + "\\" + Path.GetFileName(file);
-                            if (File.Exists(path2))
+                            string destinationPath = path + "\\" + Path.GetFileName(file);
+                            if (File.Exists(destinationPath))
                             {
-                                File.Delete(path2);
+                                File.Delete(destinationPath);
                             }
 
-                            File.Move(file, path2);
+                            File.Move(file, destinationPath);
                         }
                         else
                         {
