@@ -98,7 +98,7 @@ namespace BraviDor.Data
                 {
                     if (layer.Layer != null)
                     {
-                        XElement collectionLayerElement = new XElement("CollectionLayer", new object[] { new XElement("LayerId", layer.Layer.Id), new XElement("ProcessOrderNumber", layer.ProcessOrderNumber), new XElement("InstallTarget", new XElement("InstallTargetType", layer.InstallTarget.InstallTargetType)) });
+                        XElement collectionLayerElement = new XElement("CollectionLayer", new XElement("LayerId", layer.Layer.Id), new XElement("ProcessOrderNumber", layer.ProcessOrderNumber), new XElement("InstallTarget", new XElement("InstallTargetType", layer.InstallTarget.InstallTargetType)));
                         element.Add(collectionLayerElement);
                     }
                 }
@@ -115,7 +115,7 @@ namespace BraviDor.Data
                 {
                     if (package.Package != null)
                     {
-                        XElement collectionPackageElement = new XElement("CollectionPackage", new object[] { new XElement("PackageId", package.Package.Id), new XElement("OrderNumber", package.OrderNumber), new XElement("InstallTarget", new XElement("InstallTargetType", package.InstallTarget.InstallTargetType)) });
+                        XElement collectionPackageElement = new XElement("CollectionPackage", new XElement("PackageId", package.Package.Id), new XElement("OrderNumber", package.OrderNumber), new XElement("InstallTarget", new XElement("InstallTargetType", package.InstallTarget.InstallTargetType)));
 
                         element.Add(collectionPackageElement);
                     }
@@ -193,7 +193,7 @@ namespace BraviDor.Data
             {
                 foreach (ActionSet set in component.ActionSets)
                 {
-                    element.Add(new XElement("ActionSet", new object[] {
+                    element.Add(new XElement("ActionSet",
                         new XElement("Id", set.Id),
                         new XElement("ConfigurationCategoryId", (set.ConfigurationCategory != null) ? set.ConfigurationCategory.Id.ToString() : ""),
                         new XElement("PluginId", set.PluginId),
@@ -201,8 +201,7 @@ namespace BraviDor.Data
                         new XElement("Name", set.Name),
                         new XElement("OrderNumber", set.OrderNumber),
                         new XElement("Enabled", set.Enabled),
-                        new XElement("FilterExpression",set.FilterExpression)
-                    }));
+                        new XElement("FilterExpression",set.FilterExpression)));
                 }
             }
             return element;
@@ -277,7 +276,7 @@ namespace BraviDor.Data
 
         private XElement GetComputerAsXElement(Computer computer)
         {
-            return new XElement("Computer", new object[] { new XElement("Id", computer.Id), new XElement("Name", computer.Name), new XElement("CollectionId", computer.CollectionId), GetOverriddenVariablesAsXElement(computer.OverriddenVariables) });
+            return new XElement("Computer", new XElement("Id", computer.Id), new XElement("Name", computer.Name), new XElement("CollectionId", computer.CollectionId), GetOverriddenVariablesAsXElement(computer.OverriddenVariables));
         }
 
         public void ValidateComputer(Computer computer, bool isNew)
@@ -348,7 +347,7 @@ namespace BraviDor.Data
 
         private static XElement GetConfigurationCategoryAsXElement(ConfigurationCategory category)
         {
-            return new XElement("ConfigurationCategory", new object[] { new XElement("Id", category.Id), new XElement("Name", category.Name) });
+            return new XElement("ConfigurationCategory", new XElement("Id", category.Id), new XElement("Name", category.Name));
         }
 
         public AMFileLockingAuthority AMFileLocker
