@@ -325,8 +325,8 @@ namespace AM.Utilities
                 return false;
             }
 
-            if ((portValue >= 1024) &&
-                (portValue <= 65535))
+            if ((portValue >= UtilConstants.MinPort) &&
+                (portValue <= UtilConstants.MaxPort))
             {
                 return true;
             }
@@ -815,7 +815,7 @@ namespace AM.Utilities
                 e.Handled = false;
                 return;
             }
-            else if (e.KeyChar == 8)
+            else if (e.KeyChar == UtilConstants.BackSpaceAsciiValue)
             {
                 //accept backspace
                 e.Handled = false;
@@ -1210,7 +1210,7 @@ namespace AM.Utilities
             {
                 e.Handled = false;
             }
-            else if (e.KeyChar == 8)
+            else if (e.KeyChar == UtilConstants.BackSpaceAsciiValue)
             {
                 //accept backspace
                 e.Handled = false;
