@@ -54,14 +54,13 @@ namespace BraviDor.Data
 
         private void DeleteCollectionRecursively(Collection collection, List<Collection> collectionsToRemove)
         {
-            var collectionCopyPass = collection;
-            foreach (var childCollection in base.Environment.Collections.Where(c => c.ParentId == collectionCopyPass.Id))
+            foreach (var childCollection in base.Environment.Collections.Where(c => c.ParentId == collection.Id))
             {
                 AMFileLocker.TryLockConditions(childCollection);
                 DeleteCollectionRecursively(childCollection, collectionsToRemove);
             }
-            DeleteCollection(collectionCopyPass, collectionsToRemove);
-            AddAuditingRecord(collectionCopyPass.Id, collectionCopyPass.Name, "Collection", ChangeType.Delete, "");
+            DeleteCollection(collection, collectionsToRemove);
+            AddAuditingRecord(collection.Id, collection.Name, "Collection", ChangeType.Delete, "");
         }
 
         public void DeleteCollection(Guid collectionId)
@@ -442,15 +441,15 @@ namespace BraviDor.Data
                 try
                 {
 
-                    if (obj is Credentials credentialsCopyPass && !string.IsNullOrEmpty(credentialsCopyPass.Password))
+                    if (obj is Credentials credentials && !string.IsNullOrEmpty(credentials.Password))
                     {
-                        obj = credentialsCopyPass.Clone();
-                        ((Credentials)obj).Password = Encrypt(credentialsCopyPass.Password);
+                        obj = credentials.Clone();
+                        ((Credentials)obj).Password = Encrypt(credentials.Password);
                     }
-                    if (obj is AMPassword passwordCopyPass && !passwordCopyPass.IsNullOrEmpty())
+                    if (obj is AMPassword password && !password.IsNullOrEmpty())
                     {
-                        obj = passwordCopyPass.Clone();
-                        ((AMPassword)obj).Password = Encrypt(passwordCopyPass.Password);
+                        obj = password.Clone();
+                        ((AMPassword)obj).Password = Encrypt(password.Password);
                     }
                     serializer.Serialize(stream, obj, namespaces);
                 }
@@ -591,9 +590,9 @@ namespace BraviDor.Data
             {
                 throw new NoNullOrEmptyValueAllowed($"{objectName} name cannot be empty.");
             }
-            if (obj is Collection collectionCopyPass)
+            if (obj is Collection collection)
             {
-                if (CheckForExistingCollectionName(obj.Name, collectionCopyPass))
+                if (CheckForExistingCollectionName(obj.Name, collection))
                 {
                     throw new ObjectAlreadyExistsException($"Collection with the name \"{obj.Name}\" already exists.");
                 }

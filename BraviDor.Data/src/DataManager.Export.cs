@@ -129,11 +129,11 @@ namespace BraviDor.Data
                             string dirDirPathInArchive = "Media/" + package.MediaRevision.MediaId + "/" +  package.MediaRevision.Revision+  "/" ;
                             string fileDirPathInArchive = "Media/" + package.MediaRevision.MediaId;
 
-                            if (zip.Entries.All(entr => entr.FileName != dirDirPathInArchive))
+                            if (zip.Entries.All(entry => entry.FileName != dirDirPathInArchive))
                             {
                                 zip.AddDirectory(mediaDirectoryPath, dirDirPathInArchive);
                             }
-                            if (zip.Entries.All(entr => entr.FileName != (fileDirPathInArchive + "/Media.xml")))
+                            if (zip.Entries.All(entry => entry.FileName != (fileDirPathInArchive + "/Media.xml")))
                             {
                                 zip.AddFile(mediaXml, fileDirPathInArchive);
                             }

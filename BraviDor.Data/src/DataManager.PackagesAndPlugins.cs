@@ -501,16 +501,16 @@ namespace BraviDor.Data
             AddAuditingRecord(utLayer.Id, utLayer.Name, utLayer.ToDisplayString(), ChangeType.Create, "");
         }
 
-        public void EditUserTargetedLayer(Guid uTlayerId)
+        public void EditUserTargetedLayer(Guid utLayerId)
         {
             CheckLicense();
-            var utLayer = Environment.UserTargetedLayers.FirstOrDefault(l => l.Id == uTlayerId);
+            var utLayer = Environment.UserTargetedLayers.FirstOrDefault(l => l.Id == utLayerId);
             if (utLayer == null)
-                throw new Exception(string.Format("User targeted layer object with specified ID ({0}) not found", uTlayerId));
+                throw new Exception(string.Format("User targeted layer object with specified ID ({0}) not found", utLayerId));
 
             ValidateUserTargetedLayer(utLayer, false);
 
-            var userTargetedLayerFilePath = $"{AMFileShare}\\{Environment.Id}\\config\\usertargetedlayers\\{uTlayerId}.xml";
+            var userTargetedLayerFilePath = $"{AMFileShare}\\{Environment.Id}\\config\\usertargetedlayers\\{utLayerId}.xml";
 
             var doc = XDocument.Load(userTargetedLayerFilePath);
             Metadata.UpdateMetadata(utLayer.Metadata);

@@ -333,7 +333,7 @@ namespace BraviDor.Data
             AddAuditingRecord(layer.Id, layer.Name, "Layer", ChangeType.Update, "");
         }
 
-        private void DeleteLayer(Layer layer, ICollection<Layer> suitesToRemove)
+        private void DeleteLayer(Layer layer, ICollection<Layer> layersToRemove)
         {
             var layerPath = $"{AMFileShare}\\{Environment.Id}\\config\\layers\\{layer.Id}.xml";
 
@@ -342,7 +342,7 @@ namespace BraviDor.Data
                 File.Delete(layerPath);
             }
 
-            suitesToRemove.Add(layer);
+            layersToRemove.Add(layer);
 
         }
 
@@ -360,12 +360,12 @@ namespace BraviDor.Data
                 AMFileLocker.TryLockConditions(collectionContainingLayer);
             }
 
-            ICollection<Layer> suitesToRemove = new List<Layer>();
+            ICollection<Layer> layersToRemove = new List<Layer>();
 
-            DeleteLayer(layer, suitesToRemove);
+            DeleteLayer(layer, layersToRemove);
             AddAuditingRecord(layer.Id, layer.Name, "Layer", ChangeType.Delete, "");
 
-            foreach (var item in suitesToRemove)
+            foreach (var item in layersToRemove)
             {
                 Environment.Layers.Remove(item);
             }
@@ -411,9 +411,9 @@ namespace BraviDor.Data
             }
         }
 
-        public async Task CopyLayer(Layer originaLayer, string nameOfCopy, Guid idOfCopy)
+        public async Task CopyLayer(Layer originalLayer, string nameOfCopy, Guid idOfCopy)
         {
-            Layer copiedLayer = (Layer)ObjectCloner.Clone(originaLayer);
+            Layer copiedLayer = (Layer)ObjectCloner.Clone(originalLayer);
 
             copiedLayer.Id = idOfCopy;
             copiedLayer.Name = nameOfCopy;

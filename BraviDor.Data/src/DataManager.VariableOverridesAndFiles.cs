@@ -337,36 +337,36 @@ namespace BraviDor.Data
                         // For example, "report.txt.<guid>" becomes "report.<guid>.txt".
                         if (fileName.Split('.').Count() >= 3 && Guid.TryParse(extension, out var tryparse))
                         {
-                            var pathB = Path.GetDirectoryName(path) + "\\"+CorrectFileName(Path.GetFileName(path));
+                            var correctedPath = Path.GetDirectoryName(path) + "\\"+CorrectFileName(Path.GetFileName(path));
                             // Locked files are skipped and keep their name. The run still succeeds
                             // and the backup zip is deleted.
                             if (IsFileLocked(new FileInfo(path)))
                             {
                                 continue;
                             }
-                            if (File.Exists(pathB))
+                            if (File.Exists(correctedPath))
                             {
                                 // An existing file with the corrected name is overwritten.
-                                File.Delete(pathB);
+                                File.Delete(correctedPath);
                             }
 
-                            File.Move(path, pathB);
+                            File.Move(path, correctedPath);
                         }
                         else if (Guid.TryParse(code, out var test2) && fileName.Split('.').Count() == 2)
                         {
-                            var pathC = Path.GetDirectoryName(path) + "\\" + CorrectFileName(Path.GetFileName(path));
+                            var correctedPath = Path.GetDirectoryName(path) + "\\" + CorrectFileName(Path.GetFileName(path));
                             if (IsFileLocked(new FileInfo(path)))
                             {
                                 continue;
                             }
 
-                            if (File.Exists(pathC))
+                            if (File.Exists(correctedPath))
                             {
-                                File.Delete(pathC);
+                                File.Delete(correctedPath);
                             }
                                 
 
-                            File.Move(path, pathC);
+                            File.Move(path, correctedPath);
                         }
                     }
                 }

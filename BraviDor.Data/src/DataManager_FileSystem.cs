@@ -324,22 +324,22 @@ namespace BraviDor.Data
             rootPath = rootPath + @"\" + dInfo.Name;
             AppendDirectory(rootPath);
 
-            foreach (var drow in dInfo.GetDirectories())
+            foreach (var directory in dInfo.GetDirectories())
             {
-                await ExtractContentsFromIso(drow, rootPath,pathInIso, amProgress, cancellationToken);                
+                await ExtractContentsFromIso(directory, rootPath,pathInIso, amProgress, cancellationToken);                
             }
 
-            foreach (var drow in dInfo.GetFiles())
+            foreach (var file in dInfo.GetFiles())
             {
                 if (cancellationToken.IsCancellationRequested)
                     cancellationToken.ThrowIfCancellationRequested();
 
                 // The output file is written directly under rootPath. AppendDirectory above has
                 // already tried to create that folder.
-                using(var fileStr = drow.OpenRead())
-                using (var fileStreams = File.Create(rootPath + @"\" + drow.Name))
+                using(var fileStr = file.OpenRead())
+                using (var fileStreams = File.Create(rootPath + @"\" + file.Name))
                 {
-                    amProgress.Report($"Copying {"\\" + drow.FullName}");
+                    amProgress.Report($"Copying {"\\" + file.FullName}");
                     await CopyFileAsync(fileStr,fileStreams, amProgress, cancellationToken);
                 }
             }
