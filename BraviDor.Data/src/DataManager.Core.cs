@@ -28,7 +28,7 @@ namespace BraviDor.Data
         public void ValidateCollection(Collection collection, bool isNew)
         {
             ValidateObject(collection, "Collection", isNew);
-            if ((collection.Parent != null) && base.Environment.Collections.All<Collection>(c => c.Id != collection.Parent.Id))
+            if ((collection.Parent != null) && Environment.Collections.All<Collection>(c => c.Id != collection.Parent.Id))
             {
                 throw new Exception("The specified parent collection does not exist.");
             }
@@ -36,7 +36,7 @@ namespace BraviDor.Data
             {
                 throw new Exception("Event map ID is not specified.");
             }
-            if ((collection.EventMapId != Guid.Empty) && base.Environment.EventMap.All<EventMap>(e => e.Id != collection.EventMapId))
+            if ((collection.EventMapId != Guid.Empty) && Environment.EventMap.All<EventMap>(e => e.Id != collection.EventMapId))
             {
                 throw new Exception("The specified event map does not exist.");
             }
@@ -44,7 +44,7 @@ namespace BraviDor.Data
 
         private void DeleteCollection(Collection collection, List<Collection> collectionToRemove)
         {
-            string path = $@"{base.AMFileShare}\{base.Environment.Id}\config\collections\{collection.Id}.xml";
+            string path = $@"{AMFileShare}\{Environment.Id}\config\collections\{collection.Id}.xml";
             if (File.Exists(path))
             {
                 File.Delete(path);
@@ -54,7 +54,7 @@ namespace BraviDor.Data
 
         private void DeleteCollectionRecursively(Collection collection, List<Collection> collectionsToRemove)
         {
-            foreach (var childCollection in base.Environment.Collections.Where(c => c.ParentId == collection.Id))
+            foreach (var childCollection in Environment.Collections.Where(c => c.ParentId == collection.Id))
             {
                 AMFileLocker.TryLockConditions(childCollection);
                 DeleteCollectionRecursively(childCollection, collectionsToRemove);
@@ -67,7 +67,7 @@ namespace BraviDor.Data
         {
             CheckLicense();
 
-            Collection collection = base.Environment.Collections.FirstOrDefault<Collection>(o => o.Id == collectionId);
+            Collection collection = Environment.Collections.FirstOrDefault<Collection>(o => o.Id == collectionId);
             if (collection == null)
             {
                 throw new Exception($"Collection object with specified ID ({collectionId}) not found");
@@ -78,8 +78,8 @@ namespace BraviDor.Data
             DeleteCollectionRecursively(collection, collectionToRemove);
             foreach (var removedCollection in collectionToRemove)
             {
-                base.Environment.Collections.Remove(removedCollection);
-                foreach (var computer in base.Environment.GetComputers(removedCollection.Id))
+                Environment.Collections.Remove(removedCollection);
+                foreach (var computer in Environment.GetComputers(removedCollection.Id))
                 {
                     computer.CollectionId = Guid.Empty;
                     this.EditComputer(computer.Id);
@@ -131,7 +131,7 @@ namespace BraviDor.Data
                 new XElement("Name", collection.Name),
                 new XElement("Description", collection.Description),
                 GetMetadataAsXElement(collection.Metadata),
-                new XElement("EnvironmentId", base.Environment.Id),
+                new XElement("EnvironmentId", Environment.Id),
                 new XElement("Version", SerializeObjectToXElement(collection.Version)),
                 new XElement("ParentId", collection.Parent == null ? "" : (collection.Parent.Id == Guid.Empty ? "" : collection.Parent.Id.ToString())),
                 new XElement("EventMapId", collection.EventMapId),
@@ -211,31 +211,31 @@ namespace BraviDor.Data
 
         public void AddComputer(Computer computer)
         {
-            CheckLicense(base.Environment.Computers.Count, 0);
+            CheckLicense(Environment.Computers.Count, 0);
             ValidateComputer(computer, true);
-            string path = $@"{base.AMFileShare}\{base.Environment.Id}\config\systems\{computer.Id}.xml";
+            string path = $@"{AMFileShare}\{Environment.Id}\config\systems\{computer.Id}.xml";
             XDocument document = GetNewDocument();
             document.Add(GetComputerAsXElement(computer));
-            string directoryName = $@"{base.AMFileShare}\{base.Environment.Id}\config\systems";
+            string directoryName = $@"{AMFileShare}\{Environment.Id}\config\systems";
             if (!Directory.Exists(directoryName))
             {
                 Directory.CreateDirectory(directoryName);
             }
             document.Save(path);
-            base.Environment.Computers.Add(computer);
+            Environment.Computers.Add(computer);
         }
 
 
         public void EditComputer(Guid computerId)
         {
             CheckLicense();
-            Computer computer = base.Environment.Computers.FirstOrDefault<Computer>(c => c.Id == computerId);
+            Computer computer = Environment.Computers.FirstOrDefault<Computer>(c => c.Id == computerId);
             if (computer == null)
             {
                 throw new Exception($"Computer object with specified ID ({computerId}) not found");
             }
             this.ValidateComputer(computer, false);
-            string path = $@"{base.AMFileShare}\{base.Environment.Id}\config\systems\{computerId}.xml";
+            string path = $@"{AMFileShare}\{Environment.Id}\config\systems\{computerId}.xml";
             XDocument document = XDocument.Load(path);
             if (document.Root != null)
             {
@@ -248,15 +248,15 @@ namespace BraviDor.Data
         public void DeleteComputer(Guid computerId)
         {
             CheckLicense();
-            string path = $@"{base.AMFileShare}\{base.Environment.Id}\config\systems\{computerId}.xml";
+            string path = $@"{AMFileShare}\{Environment.Id}\config\systems\{computerId}.xml";
             if (File.Exists(path))
             {
                 File.Delete(path);
             }
-            Computer item = base.Environment.Computers.FirstOrDefault<Computer>(c => c.Id == computerId);
+            Computer item = Environment.Computers.FirstOrDefault<Computer>(c => c.Id == computerId);
             if (item != null)
             {
-                base.Environment.Computers.Remove(item);
+                Environment.Computers.Remove(item);
             }
         }
 
@@ -281,7 +281,7 @@ namespace BraviDor.Data
         public void ValidateComputer(Computer computer, bool isNew)
         {
             ValidateObject(computer, "Computer", isNew);
-            if ((computer.CollectionId != Guid.Empty) && base.Environment.Collections.All<Collection>(c => c.Id != computer.CollectionId))
+            if ((computer.CollectionId != Guid.Empty) && Environment.Collections.All<Collection>(c => c.Id != computer.CollectionId))
             {
                 throw new Exception("The specified collection does not exist.");
             }
@@ -293,28 +293,28 @@ namespace BraviDor.Data
         {
             CheckLicense();
             ValidateConfigurationCategory(category, true);
-            string path = $@"{base.AMFileShare}\{base.Environment.Id}\config\categories\{category.Id}.xml";
+            string path = $@"{AMFileShare}\{Environment.Id}\config\categories\{category.Id}.xml";
             XDocument document = GetNewDocument();
             document.Add(GetConfigurationCategoryAsXElement(category));
-            string directoryName = $@"{base.AMFileShare}\{base.Environment.Id}\config\categories";
+            string directoryName = $@"{AMFileShare}\{Environment.Id}\config\categories";
             if (!Directory.Exists(directoryName))
             {
                 Directory.CreateDirectory(directoryName);
             }
             document.Save(path);
-            base.Environment.ConfigurationCategories.Add(category);
+            Environment.ConfigurationCategories.Add(category);
         }
 
         public void EditConfigurationCategory(Guid categoryId)
         {
             CheckLicense();
-            ConfigurationCategory category = base.Environment.ConfigurationCategories.FirstOrDefault<ConfigurationCategory>(o => o.Id == categoryId);
+            ConfigurationCategory category = Environment.ConfigurationCategories.FirstOrDefault<ConfigurationCategory>(o => o.Id == categoryId);
             if (category == null)
             {
                 throw new Exception($"Configuration category object with specified ID ({categoryId}) not found");
             }
             ValidateConfigurationCategory(category, false);
-            string path = $@"{base.AMFileShare}\{base.Environment.Id}\config\categories\{category.Id}.xml";
+            string path = $@"{AMFileShare}\{Environment.Id}\config\categories\{category.Id}.xml";
             XDocument document = XDocument.Load(path);
             if (document.Root != null)
             {
@@ -327,15 +327,15 @@ namespace BraviDor.Data
         public void DeleteConfigurationCategory(Guid categoryId)
         {
             CheckLicense();
-            string path = $@"{base.AMFileShare}\{base.Environment.Id}\config\categories\{categoryId}.xml";
+            string path = $@"{AMFileShare}\{Environment.Id}\config\categories\{categoryId}.xml";
             if (File.Exists(path))
             {
                 File.Delete(path);
             }
-            ConfigurationCategory item = base.Environment.ConfigurationCategories.FirstOrDefault<ConfigurationCategory>(o => o.Id == categoryId);
+            ConfigurationCategory item = Environment.ConfigurationCategories.FirstOrDefault<ConfigurationCategory>(o => o.Id == categoryId);
             if (item != null)
             {
-                base.Environment.ConfigurationCategories.Remove(item);
+                Environment.ConfigurationCategories.Remove(item);
             }
         }
 
@@ -478,47 +478,47 @@ namespace BraviDor.Data
             IEnumerable<IAMObject> list = new List<IAMObject>();
             if (obj is Collection)
             {
-                list = base.Environment.Collections;
+                list = Environment.Collections;
                 return list;
             }
             if (obj is Computer)
             {
-                list = base.Environment.Computers;
+                list = Environment.Computers;
                 return list;
             }
             if (obj is ConfigurationCategory)
             {
-                list = base.Environment.ConfigurationCategories;
+                list = Environment.ConfigurationCategories;
                 return list;
             }
             if (obj is Filter)
             {
-                list = base.Environment.Filters;
+                list = Environment.Filters;
                 return list;
             }
             if (obj is Layer)
             {
-                list = base.Environment.Layers;
+                list = Environment.Layers;
                 return list;
             }
             if (obj is UserTargetedLayer)
             {
-                list = base.Environment.UserTargetedLayers;
+                list = Environment.UserTargetedLayers;
                 return list;
             }
             if (obj is Package)
             {
-                list = base.Environment.Packages;
+                list = Environment.Packages;
                 return list;
             }
             if (obj is PackageCategory)
             {
-                list = base.Environment.PackageCategories;
+                list = Environment.PackageCategories;
                 return list;
             }
             if (obj is Plugin)
             {
-                list = base.Environment.Plugins;
+                list = Environment.Plugins;
                 return list;
             }
             throw new Exception("Not implemented");
@@ -545,7 +545,7 @@ namespace BraviDor.Data
         {
             if ((amVersionObject.Version == null) || !retainVersion)
             {
-                amVersionObject.Version = new AMVersion(0, base.Environment.Prefix);
+                amVersionObject.Version = new AMVersion(0, Environment.Prefix);
             }
         }
 
@@ -635,7 +635,7 @@ namespace BraviDor.Data
 
         private string Encrypt(string plainText)
         {
-            if (!base.UserIsAdmin())
+            if (!UserIsAdmin())
             {
                 return "";
             }
@@ -673,7 +673,7 @@ namespace BraviDor.Data
 
         protected void EditEnvironment(Types.Environment environment)
         {
-            string path = $@"{base.AMFileShare}\{environment.Id}\config\Environment.xml";
+            string path = $@"{AMFileShare}\{environment.Id}\config\Environment.xml";
             XDocument document = XDocument.Load(path);
             if (document.Root != null)
             {
@@ -692,12 +692,12 @@ namespace BraviDor.Data
 
         public void DeleteEnvironment()
         {
-            DeleteEnvironment(base.Environment);
+            DeleteEnvironment(Environment);
         }
 
         protected void DeleteEnvironment(Types.Environment environment)
         {
-            string directoryName = $@"{base.AMFileShare}\{environment.Id}\config\Environment.xml";
+            string directoryName = $@"{AMFileShare}\{environment.Id}\config\Environment.xml";
             string path = Directory.GetParent(Directory.GetParent(directoryName).ToString()).ToString();
             if (Directory.Exists(path))
             {
