@@ -219,7 +219,7 @@ namespace AM.Utilities
                         using DirectoryEntry de = new DirectoryEntry(dnPath);
                         foreach (DirectoryEntry child in de.Children)
                         {
-                            using DirectoryEntry tmpDe = child;
+                            DirectoryEntry tmpDe = child;
                             if (tmpDe.Properties.Contains("nETBIOSName") &&
                                   (tmpDe.Properties["nETBIOSName"].Value != null))
                             {
